@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Brarovo.Example
+{
+    /// <summary>
+    /// Короткий пример: одна подкоманда на библиотеку.
+    /// </summary>
+    internal static class Program
+    {
+        private static readonly Dictionary<string, Action<string[]>> Commands = new Dictionary<string, Action<string[]>>
+        {
+            ["licensing"] = LicensingExample.Run,
+        };
+
+        private static int Main(string[] args)
+        {
+            Action<string[]> command;
+            if (args.Length == 0 || !Commands.TryGetValue(args[0], out command))
+            {
+                Console.WriteLine("usage: Brarovo.Example.exe <" + string.Join("|", Commands.Keys) + "> [arguments]");
+                return 1;
+            }
+            command(args.Skip(1).ToArray());
+            return 0;
+        }
+    }
+}

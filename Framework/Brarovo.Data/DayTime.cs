@@ -1,0 +1,22 @@
+using System;
+
+namespace Brarovo.Data
+{
+    /// <summary>
+    /// Время суток в минутах от полуночи.
+    /// </summary>
+    public class DayTime
+    {
+        public DayTime(int minutes)
+        {
+            Minutes = minutes;
+        }
+
+        public int Minutes { get; }
+
+        public TimeSpan ToTimeSpan()
+        {
+            return TimeSpan.FromMinutes(Minutes);
+        }
+    }
+}
