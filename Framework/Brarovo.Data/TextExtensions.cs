@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace Brarovo.Data
+{
+    public static class TextExtensions
+    {
+        /// <summary>
+        /// Текст перечисления: элементы через запятую в квадратных скобках.
+        /// </summary>
+        public static string AsText<T>(this IEnumerable<T> items)
+        {
+            return "[" + string.Join(", ", items) + "]";
+        }
+    }
+}
