@@ -14,8 +14,8 @@ namespace Brarovo.Common.DeliveryRestrictions.Restrictions
 		public static string ToShortLogString([NotNull] this DeliveryCheckRestrictionsRequest request)
 		{
 			return
-				$"{nameof(DeliveryCheckRestrictionsRequest.DeliveryId)} : {request.DeliveryId}" +
-				$"{nameof(DeliveryCheckRestrictionsRequest.OrderId)} : {request.OrderId}" +
+				$"{nameof(DeliveryCheckRestrictionsRequest.DeliveryId)} : {request.DeliveryId}, " +
+				$"{nameof(DeliveryCheckRestrictionsRequest.OrderId)} : {request.OrderId}, " +
 				$"{nameof(DeliveryCheckRestrictionsRequest.DeliveryTerminalId)}: {request.DeliveryTerminalId}, " +
 				$"{nameof(DeliveryCheckRestrictionsRequest.DisableCheckRestrictions)}: {request.DisableCheckRestrictions}, " +
 				$"{nameof(DeliveryCheckRestrictionsRequest.OverrideTerminalDeliveryDurationInMinutes)}: {request.OverrideTerminalDeliveryDurationInMinutes}, " +
