@@ -36,9 +36,9 @@ namespace Brarovo.Data
         public T CallSync(TimeSpan timeout)
         {
             var task = Task.Run(() => CallSync());
-            if (!task.Wait(timeout))
+            if (Task.WaitAny(new Task[] { task }, timeout) < 0)
                 throw new BrarovoServiceException("The server did not answer in " + timeout + ".");
-            return task.Result;
+            return task.GetAwaiter().GetResult();
         }
     }
 }
