@@ -103,7 +103,7 @@ namespace Brarovo.Tests
             settings.UseSameWorkTimeInterval = true;
             settings.DefaultFrom = Hours(10);
             settings.DefaultTo = Hours(0);
-            Assert.True(settings.FitToDate(item, Monday.AddHours(23.5), 60).Allow);
+            Assert.True(settings.FitToDate(item, Monday.AddHours(24.5), 60).Allow);
             Assert.Equal("Delivery time is not allowed: deliveries are made from 10:00 to 00:00", settings.FitToDate(item, Monday.AddHours(10.5), 60).Error);
         }
 
