@@ -15,7 +15,7 @@ namespace Brarovo.Licensing.Client
 		private readonly ResponseStatus status;
 		private readonly int? rejectedModuleId;
 
-		public GetConnectionsResponse(ResponseStatus status, int? rejectedModuleId)
+		public GetConnectionsResponse(ResponseStatus status, int? rejectedModuleId = null)
 		{
 			if ((status == ResponseStatus.Success) == rejectedModuleId.HasValue)
 				throw new ArgumentOutOfRangeException("status", status, "Either status must be success or rejected module id must have value.");

@@ -43,7 +43,7 @@ namespace Brarovo.Licensing.Client {
 		/// <exception cref="ArgumentNullException">informationAccessor is <see langword="null"/>.</exception>
 		private LicenseServiceClient(ILicenseInformationAccessor informationAccessor, Action<ILicenseServiceClient> dumpRegionalFeatures, ILogger<LicenseServiceClient> logger = null) {
 			if (informationAccessor == null) throw new ArgumentNullException(nameof(informationAccessor));
-			Log = logger ?? new Log4NetLogger(nameof(LicenseServiceClient));
+			Log = logger ?? (ILogger) new Log4NetLogger(nameof(LicenseServiceClient));
 			this.informationAccessor = informationAccessor;
 			this.dumpRegionalFeatures = dumpRegionalFeatures;
 		}
@@ -136,7 +136,7 @@ namespace Brarovo.Licensing.Client {
 				}
 
 				if (!string.IsNullOrEmpty(stateData)) {
-					var deserializedStates = Serializer.Deserialize<Dictionary<Pair, object>>(stateData, true);
+					var deserializedStates = Serializer.Deserialize<Dictionary<RestrictionKey, object>>(stateData, true);
 					restrictionsState = new RestrictionsState(deserializedStates);
 					informationAccessor.Save(restrictionsState);
 					Log.LogDebug($"New restrictions state obtained. Hash={stateHash} Restrictions={restrictionsState}");
@@ -250,7 +250,7 @@ namespace Brarovo.Licensing.Client {
 			var developerSandboxMode = mainService.GetDeveloperSandboxModeInfo();
 			using (licenseLock.GetReadLock()) {
 				return developerSandboxMode ||
-				       license.HwId.Equals("0", StringComparison.CurrentCultureIgnoreCase) ||
+				       string.Equals(license.HwId, "0", StringComparison.CurrentCultureIgnoreCase) ||
 				       IsModulePresent(21009107);
 			}
 		}
