@@ -2,7 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using Brarovo.Framework.Common;
+using Brarovo.Licensing.Client;
 using Brarovo.Licensing.Core;
+using Brarovo.Stubs;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Brarovo.Example
 {
@@ -30,6 +34,35 @@ namespace Brarovo.Example
             foreach (var restrictionId in Enum.GetValues(typeof(RestrictionId)).Cast<RestrictionId>().Distinct())
                 Console.WriteLine("Restriction {0}: {1}", restrictionId, restrictionId.GetName());
             Console.WriteLine("Key: " + new RestrictionKey(ModuleId.Delivery, RestrictionId.ExpireDate));
+
+            // Клиент лицензирования на временной папке с отказывающим сервером лицензий.
+            var folder = Path.Combine(Path.GetTempPath(), "brarovo-licensing-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var client = CreateClient(folder);
+                Console.WriteLine("Connections for modules {0} and {1}: {2}", ModuleId.BackOffice, ModuleId.Delivery,
+                    client.GetSingularConnections(ModuleId.BackOffice, ModuleId.Delivery));
+                client.AddObtainedConnections(new[] { new ConnectionInfo(ModuleId.BackOffice, Guid.NewGuid(), false) });
+                Console.WriteLine("Obtained connections: " + Describe(client.GetObtainedConnections()));
+                Console.WriteLine("A second client on the folder sees: " + Describe(CreateClient(folder).GetObtainedConnections()));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        private static ILicenseServiceClient CreateClient(string folder)
+        {
+            var client = LicenseServiceClient.CreateFileCached(folder, c => { }, NullLogger<LicenseServiceClient>.Instance);
+            client.SetMainLicenseService(new LicenseServer());
+            return client;
+        }
+
+        private static string Describe(ConnectionInfo[] connections)
+        {
+            return connections.Join(", ", c => string.Format("module {0}, connection {1}{2}", c.ModuleId, c.ConnectionId, c.IsLocal ? " (local)" : ""));
         }
     }
 }
