@@ -13,21 +13,21 @@ namespace Brarovo.Licensing.Client
 		private const string FileExt = ".lic";
 
 		private static readonly object syncObj = new object();
-		private static readonly ICryptoTransform encryptor;
-		private static readonly ICryptoTransform decryptor;
+		private static readonly Func<ICryptoTransform> encryptor;
+		private static readonly Func<ICryptoTransform> decryptor;
 
 		static LicenseInformationAccessor()
 		{
 			var key = Encoding.ASCII.GetBytes("KEY_PLCH");
 			var iv = Encoding.ASCII.GetBytes("IV_PLCHD");
 			var dCryptoServiceProvider = new DESCryptoServiceProvider();
-			encryptor = dCryptoServiceProvider.CreateEncryptor(key, iv);
-			decryptor = dCryptoServiceProvider.CreateDecryptor(key, iv);
+			encryptor = () => dCryptoServiceProvider.CreateEncryptor(key, iv);
+			decryptor = () => dCryptoServiceProvider.CreateDecryptor(key, iv);
 		}
 
 		private static CryptoStream GetCryptoStream(CryptoStreamMode mode, Stream baseStream)
 		{
-			var transform = mode == CryptoStreamMode.Write ? encryptor : decryptor;
+			var transform = mode == CryptoStreamMode.Write ? encryptor() : decryptor();
 			return new CryptoStream(baseStream, transform, mode);
 		}
 
