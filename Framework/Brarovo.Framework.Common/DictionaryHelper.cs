@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Brarovo.Framework.Common
@@ -13,6 +14,17 @@ namespace Brarovo.Framework.Common
         {
             TValue value;
             return dictionary.TryGetValue(key, out value) ? value : defaultValue;
+        }
+
+        public static TValue GetOrAdd<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, Func<TKey, TValue> valueFactory)
+        {
+            TValue value;
+            if (!dictionary.TryGetValue(key, out value))
+            {
+                value = valueFactory(key);
+                dictionary.Add(key, value);
+            }
+            return value;
         }
     }
 }

@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Brarovo.Data
+{
+    public static class EntityExtensions
+    {
+        /// <summary>
+        /// Упорядочивает сущности по имени на языке пользователя.
+        /// </summary>
+        public static IOrderedEnumerable<T> OrderByNameLocal<T>(this IEnumerable<T> entities)
+            where T : NamedEntity
+        {
+            return entities.OrderBy(entity => entity.NameLocal, StringComparer.CurrentCulture);
+        }
+
+        /// <summary>
+        /// Имена сущностей через запятую.
+        /// </summary>
+        public static string AsString<T>(this IEnumerable<T> entities)
+            where T : NamedEntity
+        {
+            return string.Join(", ", entities.Select(entity => entity.NameLocal));
+        }
+    }
+}
