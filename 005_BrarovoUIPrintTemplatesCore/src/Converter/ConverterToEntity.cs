@@ -289,7 +289,7 @@ namespace Brarovo.UI.PrintTemplates.Core.Converter
                 Code = value.Code,
                 Name = value.Name,
                 ThreeLettersCode = value.ThreeLettersCode,
-                TwoLettersCode = value.ThreeLettersCode
+                TwoLettersCode = value.TwoLettersCode
             };
         }
 
@@ -792,7 +792,7 @@ namespace Brarovo.UI.PrintTemplates.Core.Converter
                 Percent = value.Percent,
                 Sum = value.Sum,
                 VatPercent = value.VatPercent,
-                VatSum = value.VatPercent
+                VatSum = value.VatSum
             };
         }
     }

@@ -6,7 +6,6 @@ using Brarovo.Common.Models;
 using Brarovo.Data;
 using Brarovo.Framework.Common;
 using Brarovo.Framework.Common.Currency;
-using Brarovo.UI.Common;
 using Brarovo.UI.PrintTemplates.Core.Converter;
 using Brarovo.UI.PrintTemplates.Models.Documents;
 using Brarovo.UI.PrintTemplates.Models.Entity;

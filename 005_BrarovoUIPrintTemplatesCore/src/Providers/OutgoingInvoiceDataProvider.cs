@@ -5,7 +5,6 @@ using System.Linq;
 using Brarovo.Common.Models;
 using Brarovo.Data;
 using Brarovo.Framework.Common;
-using Brarovo.UI.PrintTemplates.Core.Clusters;
 using Brarovo.UI.PrintTemplates.Core.Converter;
 using Brarovo.UI.PrintTemplates.Core.Interfaces;
 using Brarovo.UI.PrintTemplates.Models.Common;

@@ -5,7 +5,6 @@ using System.Linq;
 using Brarovo.Common.Extensions;
 using Brarovo.Common.Models;
 using Brarovo.Data;
-using Brarovo.DataHelpers;
 using Brarovo.Framework.Attributes.JetBrains;
 using Brarovo.UI.PrintTemplates.Core.Converter;
 using Brarovo.UI.PrintTemplates.Models.Common;

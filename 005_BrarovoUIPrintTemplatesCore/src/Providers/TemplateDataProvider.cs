@@ -4,7 +4,6 @@ using Brarovo.Common;
 using Brarovo.Data;
 using Brarovo.Framework.Attributes.JetBrains;
 using Brarovo.UI.PrintTemplates.Core.Api;
-using Brarovo.UI.PrintTemplates.Core.Providers.Input;
 using Brarovo.UI.PrintTemplates.Models.Common;
 using Stimulsoft.Report;
 
