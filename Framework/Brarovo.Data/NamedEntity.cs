@@ -7,7 +7,7 @@ namespace Brarovo.Data
     /// </summary>
     public abstract class NamedEntity
     {
-        public LocalizableName Name { get; set; }
+        public LocalizableName Name { get; set; } = new LocalizableName(string.Empty);
 
         /// <summary>
         /// Имя на языке пользователя.

@@ -84,7 +84,7 @@ namespace Brarovo.Data
 
     public class ProductSize : NamedEntity
     {
-        public LocalizableName ShortName { get; set; }
+        public LocalizableName ShortName { get; set; } = new LocalizableName(string.Empty);
 
         public NutritionValue NutritionValue { get; set; }
     }
@@ -149,7 +149,7 @@ namespace Brarovo.Data
     public class MeasureUnit : NamedEntity
     {
         public string Code { get; set; }
-        public LocalizableName FullName { get; set; }
+        public LocalizableName FullName { get; set; } = new LocalizableName(string.Empty);
         public bool MainUnit { get; set; }
         public bool System { get; set; }
         public string SystemName { get; set; }
