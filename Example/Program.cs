@@ -12,6 +12,7 @@ namespace Brarovo.Example
         private static readonly Dictionary<string, Action<string[]>> Commands = new Dictionary<string, Action<string[]>>
         {
             ["licensing"] = LicensingExample.Run,
+            ["printing"] = PrintingExample.Run,
         };
 
         private static int Main(string[] args)
