@@ -39,8 +39,8 @@ namespace Brarovo.UI.PrintTemplates.Models.Documents.Production
         public decimal AmountTo { get; set; }
 
         /// <summary>
-        /// Сумма позиции: цена фасовки на число фасовок.
+        /// Сумма позиции: себестоимость всего количества.
         /// </summary>
-        public decimal SumTotal => SumContainer * ContainerCount;
+        public decimal SumTotal => CostPriceSum?.Value ?? decimal.Zero;
     }
 }
