@@ -13,6 +13,7 @@ namespace Brarovo.Example
         {
             ["licensing"] = LicensingExample.Run,
             ["delivery"] = DeliveryExample.Run,
+            ["printing"] = PrintingExample.Run,
         };
 
         private static int Main(string[] args)
