@@ -48,7 +48,7 @@ namespace Brarovo.Deployment
 					throw new ArgumentNullException(nameof(id));
 
 				return id.DefineWith(deployment =>
-					new ExecutableProductComponent(deployment, subfolder, executable: executable, processName: processName));
+					new ExecutableProductComponent(deployment, subfolder, null, executable, processName));
 			}
 
 			private static ComponentDefinition DefineExecutableComponent(ProductComponentIdentity id,

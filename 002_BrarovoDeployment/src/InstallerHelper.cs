@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 
 using Microsoft.Win32;
-using Brarovo.Front.Common.Legacy;
 using Brarovo.Framework.Common.Office;
 
 namespace Brarovo.Deployment

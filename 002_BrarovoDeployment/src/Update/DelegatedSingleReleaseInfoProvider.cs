@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
-using Brarovo.Deployment.Configuration;
-using Brarovo.Deployment.Packaging.V2;
 
 namespace Brarovo.Deployment.Update
 {

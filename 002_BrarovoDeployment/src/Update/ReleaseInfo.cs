@@ -46,7 +46,7 @@ namespace Brarovo.Deployment.Update
                 tuple =>
                 {
                     var (_, localPath, checksum) = tuple;
-                    return (localPath, checksum?.ToByteArray());
+                    return (localPath, checksum: checksum?.ToByteArray());
                 });
 
             return Create(

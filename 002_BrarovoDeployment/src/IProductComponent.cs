@@ -1,0 +1,10 @@
+namespace Brarovo.Deployment
+{
+    /// <summary>
+    /// An installed component of a product.
+    /// </summary>
+    public interface IProductComponent
+    {
+        string InstallPath { get; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Brarovo.Framework.Common.Office
+{
+    /// <summary>
+    /// Редакция продукта.
+    /// </summary>
+    public enum BackVisualizationMode
+    {
+        RMS,
+        Chain,
+        Rms = RMS
+    }
+}
