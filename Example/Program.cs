@@ -12,6 +12,8 @@ namespace Brarovo.Example
         private static readonly Dictionary<string, Action<string[]>> Commands = new Dictionary<string, Action<string[]>>
         {
             ["licensing"] = LicensingExample.Run,
+            ["deployment"] = DeploymentExample.RunDeployment,
+            ["logon"] = DeploymentExample.RunLogon,
         };
 
         private static int Main(string[] args)

@@ -31,7 +31,7 @@ namespace Brarovo.Deployment
 
         public static string GetInfo(Guid productCode, string property)
         {
-            using (var key = Registry.LocalMachine.OpenSubKey(UninstallKey + productCode.ToString("B").ToUpperInvariant()))
+            using (var key = Registry.LocalMachine.OpenSubKey(UninstallKey + productCode.ToString("B")))
                 return key?.GetValue(PropertyValueNames[property])?.ToString();
         }
 

@@ -78,7 +78,7 @@ namespace Brarovo.Deployment
 			int offset = 0;
 			foreach (int blockLength in pattern)
 			{
-				builder.Append(new string(value.Substring(offset, blockLength).Reverse().ToArray()));
+				builder.Append(new string(Enumerable.Reverse(value.Substring(offset, blockLength)).ToArray()));
 				offset += blockLength;
 			}
 			return builder.ToString();
