@@ -14,6 +14,7 @@ namespace Brarovo.Example
             ["licensing"] = LicensingExample.Run,
             ["deployment"] = DeploymentExample.RunDeployment,
             ["logon"] = DeploymentExample.RunLogon,
+            ["update"] = UpdateExample.Run,
         };
 
         private static int Main(string[] args)
