@@ -15,6 +15,7 @@ using Xunit;
 
 namespace Brarovo.Tests
 {
+    [Collection("Deployment")]
     public class DeploymentTests
     {
         private const string UpgradeCodesKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UpgradeCodes\";
@@ -22,7 +23,7 @@ namespace Brarovo.Tests
         private static readonly Guid RmsUpgradeCode = new Guid("4178D3CA-2A42-4115-8279-D88980552D99");
 
         [DllImport("libc")]
-        private static extern int chmod(string path, int mode);
+        internal static extern int chmod(string path, int mode);
 
         internal static string WriteScript(string path, string text)
         {
@@ -157,7 +158,7 @@ namespace Brarovo.Tests
             var product = new Product();
             var office = new ExecutableProductComponent(product, "Office", null, "BackOffice.exe");
             Directory.CreateDirectory(office.InstallPath);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BackOffice.exe"), office.ExecutableFilePath, true);
+            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(DeploymentTests).Assembly.Location), "BackOffice.exe"), office.ExecutableFilePath, true);
             try
             {
                 IExecutableProductComponent component = office;
@@ -167,12 +168,14 @@ namespace Brarovo.Tests
                     Assert.Equal("BackOffice", started.ProcessName);
                     Assert.Equal(started.Id, found.Id);
                     started.Kill();
+                    started.WaitForExit();
                 }
 
                 await Assert.ThrowsAsync<FileNotFoundException>(() => new ExecutableProductComponent(product, "Office", null, "Missing.exe").Execute());
-                // Запущенный процесс носит имя оболочки, и процесс с именем Launcher так и не появляется.
-                WriteScript(Path.Combine(office.InstallPath, "Launcher.exe"), "sleep 11");
-                await Assert.ThrowsAsync<InvalidOperationException>(() => new ExecutableProductComponent(product, "Office", null, "Launcher.exe").Execute());
+                // Запущенный процесс носит другое имя, и процесс с именем NeverRuns так и не появляется.
+                WriteScript(Path.Combine(office.InstallPath, "Launcher.exe"), "sleep 1");
+                var error = await Assert.ThrowsAsync<InvalidOperationException>(() => new ExecutableProductComponent(product, "Office", null, "Launcher.exe", "NeverRuns").Execute());
+                Assert.Equal("NeverRuns has never been executed.", error.Message);
             }
             finally
             {
