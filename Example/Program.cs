@@ -14,6 +14,9 @@ namespace Brarovo.Example
             ["licensing"] = LicensingExample.Run,
             ["delivery"] = DeliveryExample.Run,
             ["printing"] = PrintingExample.Run,
+            ["deployment"] = DeploymentExample.RunDeployment,
+            ["logon"] = DeploymentExample.RunLogon,
+            ["update"] = UpdateExample.Run,
         };
 
         private static int Main(string[] args)
