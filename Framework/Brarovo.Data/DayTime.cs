@@ -18,5 +18,13 @@ namespace Brarovo.Data
         {
             return TimeSpan.FromMinutes(Minutes);
         }
+
+        /// <summary>
+        /// Время в виде "чч:мм", как его показывают журналы и хэш запроса ограничений доставки.
+        /// </summary>
+        public override string ToString()
+        {
+            return ToTimeSpan().ToString(@"hh\:mm");
+        }
     }
 }
