@@ -1,9 +1,11 @@
+using Brarovo.Data;
+
 namespace Brarovo.Common.Services.DeliveryServices.Restrictions
 {
     /// <summary>
     /// Как определяются зоны доставки.
     /// </summary>
-    public sealed class DeliveryRestrictionsMode
+    public sealed class DeliveryRestrictionsMode : ServerEnum
     {
         /// <summary>
         /// Зоны не используются.
@@ -21,15 +23,8 @@ namespace Brarovo.Common.Services.DeliveryServices.Restrictions
         public static readonly DeliveryRestrictionsMode MAP = new DeliveryRestrictionsMode("MAP");
 
         private DeliveryRestrictionsMode(string value)
+            : base(value)
         {
-            _Value = value;
-        }
-
-        public string _Value { get; }
-
-        public override string ToString()
-        {
-            return _Value;
         }
     }
 }

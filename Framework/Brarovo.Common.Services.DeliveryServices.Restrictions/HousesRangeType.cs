@@ -1,9 +1,11 @@
+using Brarovo.Data;
+
 namespace Brarovo.Common.Services.DeliveryServices.Restrictions
 {
     /// <summary>
     /// Какие дома входят в промежуток.
     /// </summary>
-    public sealed class HousesRangeType
+    public sealed class HousesRangeType : ServerEnum
     {
         /// <summary>
         /// Конкретные номера.
@@ -17,15 +19,8 @@ namespace Brarovo.Common.Services.DeliveryServices.Restrictions
         public static readonly HousesRangeType ODD = new HousesRangeType("ODD");
 
         private HousesRangeType(string value)
+            : base(value)
         {
-            _Value = value;
-        }
-
-        public string _Value { get; }
-
-        public override string ToString()
-        {
-            return _Value;
         }
     }
 }
