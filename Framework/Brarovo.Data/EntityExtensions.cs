@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Brarovo.Framework.Common;
 
 namespace Brarovo.Data
 {
@@ -21,7 +22,7 @@ namespace Brarovo.Data
         public static string AsString<T>(this IEnumerable<T> entities)
             where T : NamedEntity
         {
-            return string.Join(", ", entities.Select(entity => entity.NameLocal));
+            return entities.Join(", ", entity => entity.NameLocal);
         }
     }
 }

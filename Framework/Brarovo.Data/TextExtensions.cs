@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Brarovo.Framework.Common;
 
 namespace Brarovo.Data
 {
@@ -9,7 +10,7 @@ namespace Brarovo.Data
         /// </summary>
         public static string AsText<T>(this IEnumerable<T> items)
         {
-            return "[" + string.Join(", ", items) + "]";
+            return "[" + items.Join(", ") + "]";
         }
     }
 }
