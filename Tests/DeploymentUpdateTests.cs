@@ -37,9 +37,11 @@ namespace Brarovo.Tests
             if (Directory.Exists(updater.UpdatesStorageRootPath))
                 Directory.Delete(updater.UpdatesStorageRootPath, true);
             // Загруженные файлы перенесены из кэша в хранилище; пустые папки кэша удаляются.
-            foreach (var cached in Directory.GetDirectories(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "braratro", "cache")))
-                if (!Directory.EnumerateFileSystemEntries(cached).Any())
-                    Directory.Delete(cached);
+            var cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "braratro", "cache");
+            if (Directory.Exists(cache))
+                foreach (var cached in Directory.GetDirectories(cache))
+                    if (!Directory.EnumerateFileSystemEntries(cached).Any())
+                        Directory.Delete(cached);
         }
 
         private static int FreePort()
