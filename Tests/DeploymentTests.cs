@@ -142,44 +142,47 @@ namespace Brarovo.Tests
         }
 
         [Fact]
-        public void ComponentSubkeyUnderSoftwareIsAFullHklmPathAndAnyOtherIsUnderTheProductRoot()
+        public async Task OfficeComponentGivesItsRunningProcessOrStartsIt()
         {
-            var product = new Product();
-
-            Assert.Equal(@"software\Other\Key", new CommonProductComponent(product, null, @"software\Other\Key").RegistryKey);
-            Assert.Equal(product.InstallPath, new CommonProductComponent(product, null, @"software\Other\Key").InstallPath);
-            Assert.Equal(Path.Combine(product.RegistryRootKey, "Server"), new CommonProductComponent(product, "Server", "Server").RegistryKey);
-            Assert.Equal(Path.Combine(product.InstallPath, "Server"), new CommonProductComponent(product, "Server").InstallPath);
-        }
-
-        [Fact]
-        public async Task ExecutableComponentGivesItsRunningProcessOrStartsIt()
-        {
-            var product = new Product();
-            var office = new ExecutableProductComponent(product, "Office", null, "BackOffice.exe");
-            Directory.CreateDirectory(office.InstallPath);
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(DeploymentTests).Assembly.Location), "BackOffice.exe"), office.ExecutableFilePath, true);
+            // Найденный продукт хранится до конца процесса: установка та же, что в тесте выше.
+            var root = Path.Combine(Path.GetTempPath(), "brarovo-tests-installation");
+            var keys = new List<string> { @"Software\Brarovo\braratroRMS" };
             try
             {
-                IExecutableProductComponent component = office;
-                using (var started = await component.Execute())
-                using (var found = await component.Execute())
-                {
-                    Assert.Equal("BackOffice", started.ProcessName);
-                    Assert.Equal(started.Id, found.Id);
-                    started.Kill();
-                    started.WaitForExit();
-                }
+                RegisterMsiProduct(keys, RmsUpgradeCode, "RMS test", Path.Combine(root, "RMS"));
+                using (var key = Registry.LocalMachine.CreateSubKey(keys[0]))
+                    key.SetValue("OfficeInstalled", "Yes");
+                var office = (IExecutableProductComponent)InstallerHelper.GetRmsComponent(RmsComponentId.BackOffice);
+                Assert.Equal(Path.Combine(root, "RMS", "Office", "BackOffice.exe"), office.ExecutableFilePath);
+                await Assert.ThrowsAsync<FileNotFoundException>(() => office.Execute());
+                // Запущенный процесс носит другое имя, и процесс с именем BackOffice так и не появляется.
+                WriteScript(office.ExecutableFilePath, "sleep 1");
+                var error = await Assert.ThrowsAsync<InvalidOperationException>(() => office.Execute());
+                Assert.Equal("BackOffice has never been executed.", error.Message);
 
-                await Assert.ThrowsAsync<FileNotFoundException>(() => new ExecutableProductComponent(product, "Office", null, "Missing.exe").Execute());
-                // Запущенный процесс носит другое имя, и процесс с именем NeverRuns так и не появляется.
-                WriteScript(Path.Combine(office.InstallPath, "Launcher.exe"), "sleep 1");
-                var error = await Assert.ThrowsAsync<InvalidOperationException>(() => new ExecutableProductComponent(product, "Office", null, "Launcher.exe", "NeverRuns").Execute());
-                Assert.Equal("NeverRuns has never been executed.", error.Message);
+                // Процесса BackOffice нет, значит, запущенный ниже процесс — процесс теста.
+                File.Copy(Path.Combine(Path.GetDirectoryName(typeof(DeploymentTests).Assembly.Location), "BackOffice.exe"), office.ExecutableFilePath, true);
+                using (var started = await office.Execute())
+                using (var found = await office.Execute())
+                {
+                    try
+                    {
+                        Assert.Equal("BackOffice", started.ProcessName);
+                        Assert.Equal(started.Id, found.Id);
+                    }
+                    finally
+                    {
+                        started.Kill();
+                        started.WaitForExit();
+                    }
+                }
             }
             finally
             {
-                Directory.Delete(product.InstallPath, true);
+                foreach (var key in keys)
+                    Registry.LocalMachine.DeleteSubKeyTree(key, false);
+                if (Directory.Exists(root))
+                    Directory.Delete(root, true);
             }
         }
 

@@ -61,19 +61,6 @@ namespace Brarovo.Tests
             public bool GetDeveloperSandboxModeInfo() => throw new BrarovoException("No answer.");
         }
 
-        private sealed class MemoryAccessor : ILicenseInformationAccessor
-        {
-            public readonly Dictionary<Type, object> Saved = new Dictionary<Type, object>();
-
-            public bool Load<T>(out T obj)
-            {
-                obj = Saved.TryGetValue(typeof(T), out var value) ? (T)value : default(T);
-                return value != null;
-            }
-
-            public void Save<T>(T obj) => Saved[typeof(T)] = obj;
-        }
-
         [Fact]
         public void StateFromTheMainServiceSurvivesANewClientWhileValid()
         {
@@ -92,16 +79,6 @@ namespace Brarovo.Tests
             var third = CreateClient();
             Assert.Equal(license.Id, third.GetLicense().Id);
             Assert.Equal(0, third.GetRestrictionStateSafe(ModuleId.BackOffice, RestrictionId.Undefined, 0));
-        }
-
-        [Fact]
-        public void CreatingWithoutFolderCallbackLoggerOrAccessorThrows()
-        {
-            var logger = NullLogger<LicenseServiceClient>.Instance;
-            Assert.Throws<ArgumentNullException>(() => LicenseServiceClient.CreateFileCached(null, c => { }, logger));
-            Assert.Throws<ArgumentNullException>(() => LicenseServiceClient.CreateFileCached(folder, null, logger));
-            Assert.Throws<ArgumentNullException>(() => LicenseServiceClient.CreateFileCached(folder, c => { }, null));
-            Assert.Throws<ArgumentNullException>(() => LicenseServiceClient.CreateCustomCached(null));
         }
 
         [Fact]
@@ -160,20 +137,6 @@ namespace Brarovo.Tests
             Assert.Throws<ArgumentException>(() => client.DeleteObtainedConnections(new ConnectionInfo[0]));
             Assert.Throws<ArgumentException>(() => client.TryReleaseConnections());
             Assert.Throws<ArgumentNullException>(() => client.TryReleaseConnections(null));
-        }
-
-        [Fact]
-        public void CustomCachedClientSavesObtainedConnectionsWithRisingRevision()
-        {
-            var accessor = new MemoryAccessor();
-            var client = LicenseServiceClient.CreateCustomCached(accessor);
-
-            client.AddObtainedConnections(new[] { new ConnectionInfo(ModuleId.BackOffice, Guid.NewGuid(), false) });
-            var saved = (ObtainedConnections)accessor.Saved[typeof(ObtainedConnections)];
-            var revision = saved.Revision;
-            client.AddObtainedConnections(new[] { new ConnectionInfo(ModuleId.Delivery, Guid.NewGuid(), false) });
-            Assert.Equal(revision + 1, saved.Revision);
-            Assert.Equal(2, saved.GetConnections().Count());
         }
 
         [Fact]

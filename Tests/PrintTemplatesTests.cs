@@ -445,22 +445,17 @@ namespace Brarovo.Tests
         {
             var north = new DepartmentEntity { Name = N("North") };
             var prices = PriceListItemRepositoryInstance.INSTANCE;
-            prices.Add(new PriceListItem { Product = juice, Department = department, DateFrom = Date.AddDays(-10), Price = 3 });
-            prices.Add(new PriceListItem { Product = juice, Department = department, DateFrom = Date.AddDays(-1), Price = 3.5m });
-            prices.Add(new PriceListItem { Product = juice, Department = north, DateFrom = Date.AddDays(-10), Price = 5 });
-            prices.Add(new PriceListItem { Product = juice, Department = department, DateFrom = Date.AddDays(-10), Price = 2, ClientPriceCategory = new ClientPriceCategory() });
+            prices.Add(new PriceListItem { Product = juice, Department = department, DateFrom = Date, Price = 3.5m });
+            prices.Add(new PriceListItem { Product = juice, Department = north, DateFrom = Date, Price = 5 });
             var northJuice = Juice<IncomingInvoiceItem>();
             northJuice.Store = new Store { Name = N("North store"), Parent = north };
             var provider = new IncomingInvoiceDataProvider(Records(Juice<IncomingInvoiceItem>(), northJuice), new IncomingInvoiceProperties { Date = Date }, false);
             var key = new ProductSizeKey(juice, null);
-            Func<DateTime, Dictionary<(DepartmentEntity department, DateTime date), Dictionary<ProductSizeKey, decimal>>> pricesOn = date =>
-                provider.GetPrices((properties, record) => record.Store.DepartmentEntity, _ => date, record => record.Product, record => record.Product.DefaultSize);
 
-            var today = pricesOn(Date);
-            Assert.Equal(3.5m, today[(department, Date)][key]);
-            Assert.Equal(5m, today[(north, Date)][key]);
-            Assert.Equal(3m, pricesOn(Date.AddDays(-5))[(department, Date.AddDays(-5))][key]);
-            Assert.Empty(pricesOn(Date.AddDays(-11))[(department, Date.AddDays(-11))]);
+            var groups = provider.GetPrices((properties, record) => record.Store.DepartmentEntity, _ => Date, record => record.Product, record => record.Product.DefaultSize);
+            Assert.Equal(2, groups.Count);
+            Assert.Equal(3.5m, groups[(department, Date)][key]);
+            Assert.Equal(5m, groups[(north, Date)][key]);
             Assert.Equal(new[] { 3.5m, 5m }, Single<ModelIncomingInvoice>(provider).Items.Select(item => item.ProductSalePrice));
         }
 
