@@ -472,13 +472,19 @@ namespace Brarovo.Tests
             var goodsMove = new GoodsMoveReportDataProvider(new List<GoodsMoveRecord>(), new GoodsMoveReportProperties());
             try
             {
-                new TemplateCommandBase(new TemplatePresenterData(new TemplatePackage("Invoice", "invoice template"), saved)).Execute();
+                var invoice = new TemplateCommandBase(new TemplatePresenterData(new TemplatePackage("Invoice", "invoice template"), saved));
+                invoice.Execute();
 
                 var form = Assert.Single(Application.OpenForms.Cast<Form>());
                 Assert.Equal("Invoice", form.Text);
                 var model = Assert.IsType<ModelOutgoingInvoice>(form.Controls.OfType<PropertyGrid>().Single().SelectedObject);
                 Assert.Equal("OUT-3", model.Properties.Number);
                 Assert.Equal(1, balances.Updates);
+                form.Close();
+                // Повторная команда показывает загруженный документ один раз.
+                invoice.Execute();
+                form = Assert.Single(Application.OpenForms.Cast<Form>());
+                Assert.Single(form.Controls.OfType<PropertyGrid>());
                 form.Close();
 
                 var compound = new TemplateCommandCompound(new[]

@@ -22,7 +22,7 @@ namespace Brarovo.UI.PrintTemplates.Core
         }
 
         /// <summary>
-        /// Строит отчёты: выполняет действия поставщиков перед выводом, загружает сохранённые документы,
+        /// Строит отчёты: выполняет действия поставщиков перед выводом, загружает сохранённые документы, ещё не загруженные,
         /// преобразует данные в модели и заполняет ими шаблоны.
         /// </summary>
         /// <param name="show">Показать построенные отчёты</param>
@@ -35,7 +35,7 @@ namespace Brarovo.UI.PrintTemplates.Core
             foreach (var data in presenterData)
             {
                 var documentProvider = data.DataProvider as IDocumentTemplateDataProvider;
-                if (documentProvider != null && documentProvider.IsSavedDocument)
+                if (documentProvider != null && documentProvider.IsSavedDocument && data.DataProvider.ModelCount == 0)
                     documentProvider.FillData();
                 reports.AddRange(creator.FillReports(data.Package, data.DataProvider.ConvertToModels()));
             }

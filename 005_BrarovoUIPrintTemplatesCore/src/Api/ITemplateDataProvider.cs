@@ -12,5 +12,10 @@ namespace Brarovo.UI.PrintTemplates.Core.Api
         /// Преобразует данные документов в модели шаблонов (по одной модели на документ).
         /// </summary>
         List<IModelTemplate> ConvertToModels();
+
+        /// <summary>
+        /// Число документов, данные которых уже есть у поставщика.
+        /// </summary>
+        int ModelCount { get; }
     }
 }
