@@ -52,9 +52,10 @@ namespace Brarovo.Tests
             CommonDeliveryRestrictionService.InitializeCustom(() => true);
             var settings = Settings();
             settings.ZonesMode = DeliveryRestrictionsMode.MANUALLY_DEFINED;
+            var northHouses = new DeliveryHouses { Type = HousesRangeType.EVEN, StartingNumber = 2, MaxNumber = 20 };
             settings.DeliveryZones = new[]
             {
-                new DeliveryZone { Name = "North", Addresses = new[] { new DeliveryZoneAddress { StreetId = Street, Houses = new DeliveryHouses { Type = HousesRangeType.EVEN, StartingNumber = 2, MaxNumber = 20 } } } },
+                new DeliveryZone { Name = "North", Addresses = new[] { new DeliveryZoneAddress { StreetId = Street, Houses = northHouses } } },
                 new DeliveryZone { Name = "Center", Addresses = new[] { new DeliveryZoneAddress { StreetId = Street, Index = "101000", Houses = new DeliveryHouses { Type = HousesRangeType.ODD, IsUnlimitedRange = true } } } },
             };
 
@@ -64,6 +65,12 @@ namespace Brarovo.Tests
             Assert.Equal(North, result.DeliveryTerminalId);
             Assert.Equal(60, result.DeliveryDurationInMinutes);
             Assert.Equal(request.CalculateHash(), result.DeliveryRestrictionsRequestHash);
+            // Дома зоны входят в хэш: тот же заказ при нечетных домах зоны отклонен с другим хэшем.
+            northHouses.Type = HousesRangeType.ODD;
+            var odd = CommonDeliveryRestrictionService.CheckIfDeliveryAllowed(request);
+            Assert.False(odd.Allow);
+            Assert.NotEqual(result.DeliveryRestrictionsRequestHash, odd.DeliveryRestrictionsRequestHash);
+            northHouses.Type = HousesRangeType.EVEN;
             request.DeliverySum = 1600;
             Assert.NotEqual(request.CalculateHash(), result.DeliveryRestrictionsRequestHash);
 

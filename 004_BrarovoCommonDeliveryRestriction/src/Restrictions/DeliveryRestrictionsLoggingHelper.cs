@@ -144,11 +144,11 @@ namespace Brarovo.Common.DeliveryRestrictions.Restrictions
 		public static string ToLogString([NotNull] this IHousesRange houseRange)
 		{
 			return $"{nameof(IHousesRange.Type)}: {houseRange.Type}, " +
-			       $"{nameof(IHousesRange.SpecificNumbers)}: {houseRange.SpecificNumbers}, " +
+			       $"{nameof(IHousesRange.SpecificNumbers)}: {houseRange.SpecificNumbers?.AsText()}, " +
 			       $"{nameof(IHousesRange.StartingNumber)}: {houseRange.StartingNumber}, " +
 			       $"{nameof(IHousesRange.MaxNumber)}: {houseRange.MaxNumber}, " +
 			       $"{nameof(IHousesRange.IsUnlimitedRange)}: {houseRange.IsUnlimitedRange}, " +
-			       $"{nameof(IHousesRange.SpecificNumbers)}: {houseRange.SpecificNumbers}";
+			       $"{nameof(IHousesRange.SpecificNumbers)}: {houseRange.SpecificNumbers?.AsText()}";
 		}
 		
 		[NotNull]

@@ -78,6 +78,7 @@ namespace Brarovo.Common.DeliveryRestrictions.Restrictions
                 DeliveryDate.ToString("o"), DeliverySum, DiscountSum, OverrideTerminalDeliveryDurationInMinutes, SelfServiceDeliveryDuration,
                 DeliveryAddress?.ToLogString(), OrderLocation?.ToLogString(), OrderItems.Select(item => item.ToLogString()).AsText(),
                 DeliveryRestrictions?.ToLogString(), DeliveryRestrictions?.Restrictions.Select(item => item.ToLogString()).AsText(),
+                DeliveryRestrictions?.DeliveryZones?.Select(zone => zone.Addresses?.Select(address => $"{address.StreetId} {address.Index} {address.Houses?.ToLogString()}").AsText()).AsText(),
                 check?.IsCallCenter, check?.DepartmentId, check?.DeliveryTerminalId, check?.DisableCheckRestrictions);
 
             using (var sha = SHA256.Create())
