@@ -273,6 +273,29 @@ namespace Brarovo.Tests
         }
 
         [Fact]
+        public async Task ProcessesEndingDuringTheScanForTheServiceDoNotStopTheUpdate()
+        {
+            DeploymentTests.WriteScript(Path.Combine(updater.GetTargetDirectory(new Version(2, 0)), "Setup.exe").Replace('\\', '/'), Installer("busy"));
+            using (var loop = System.Diagnostics.Process.Start("/bin/sh", "-c \"while :; do /bin/true; done\""))
+            {
+                try
+                {
+                    for (var i = 0; i < 20; i++)
+                        Assert.False(Updater.IsAutoUpdatePossible());
+                    await updater.ApplyAsync(context, ReleaseInfo.Create("2.0", 0, new[] { (new Uri(context.UpdateUri, "Setup.exe"), "Setup.exe") }));
+                }
+                finally
+                {
+                    loop.Kill();
+                    loop.WaitForExit();
+                }
+            }
+
+            Assert.Null(updater.InternalError);
+            Assert.Equal(new[] { "/passive", "UPDATE_SERVER=" + context.UpdateUri, "RESTART_FRONT=TRUE" }, InstallerRun("busy"));
+        }
+
+        [Fact]
         public async Task CancelEndsAnUpdateWaitingToRetryInAbort()
         {
             var unreachable = new DeploymentUpdateContext(new Uri("http://127.0.0.1:" + FreePort() + "/"), new DeploymentUpdateConfig());

@@ -305,9 +305,13 @@ namespace Brarovo.Deployment.Update {
         /// <returns>Признак возможности запуска обновления через службу.</returns>
         public static bool IsAutoUpdatePossible() {
             // Detection is by process-name prefix alone; any running process whose name starts
-            // with this text counts.
+            // with this text counts. A process that has ended since the list was taken has no name
+            // to read and is not the service.
             return Process.GetProcesses()
-                       .FirstOrDefault(process => process.ProcessName.StartsWith("Brarovo.Troubleshooter.Service")) != null;
+                       .FirstOrDefault(process => {
+                           try { return process.ProcessName.StartsWith("Brarovo.Troubleshooter.Service"); }
+                           catch (InvalidOperationException) { return false; }
+                       }) != null;
         }
 
         /// <summary>
