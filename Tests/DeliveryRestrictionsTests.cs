@@ -135,10 +135,14 @@ namespace Brarovo.Tests
             Assert.Equal("The order sum is less than the minimum sum 500", settings.CheckMinSum(NorthItem(), 499, true, 60).Error);
             Assert.True(settings.CheckMinSum(NorthItem(), 500, true, 60).Allow);
             Assert.True(settings.CheckMinSum(NorthItem(), 1, false, 60).Allow);
+            Assert.True(settings.CheckMinSum(new DeliveryItem { MinSum = null }, 1, true, 60).Allow);
 
             settings.UseSameMinSum = true;
             settings.DefaultMinSum = 1000;
             Assert.Equal("The order sum is less than the minimum sum 1000", settings.CheckMinSum(NorthItem(), 600, true, 60).Error);
+            settings.DefaultMinSum = null;
+            Assert.True(settings.CheckMinSum(NorthItem(), 1, true, 60).Allow);
+            settings.DefaultMinSum = 1000;
             CommonDeliveryRestrictionService.InitializeCustom(() => true);
             var result = CommonDeliveryRestrictionService.CheckIfDeliveryAllowed(Order(settings, "Any", 999, Monday.AddHours(20)));
             Assert.Equal("The order sum is less than the minimum sum 1000", result.Error);
@@ -265,6 +269,11 @@ namespace Brarovo.Tests
             CommonDeliveryRestrictionService.InitializeCustom(() => true);
             var replication = new DeliveryCheckRestrictionsRequest { IsReplicationConfigured = true, OverrideTerminalDeliveryDurationInMinutes = 25 };
             Assert.Equal(25, CommonDeliveryRestrictionService.CheckIfDeliveryAllowed(replication).DeliveryDurationInMinutes);
+            replication.OverrideTerminalDeliveryDurationInMinutes = null;
+            replication.SelfServiceDeliveryDuration = 20;
+            Assert.Equal(20, CommonDeliveryRestrictionService.CheckIfDeliveryAllowed(replication).DeliveryDurationInMinutes);
+            replication.IsCourierDelivery = true;
+            Assert.True(CommonDeliveryRestrictionService.CheckIfDeliveryAllowed(replication).Allow);
             var disabled = Order(Settings(), "Unknown", 1, Monday.AddHours(12));
             disabled.DisableCheckRestrictions = true;
             Assert.True(CommonDeliveryRestrictionService.CheckIfDeliveryAllowed(disabled).Allow);

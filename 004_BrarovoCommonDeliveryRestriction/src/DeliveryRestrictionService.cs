@@ -179,8 +179,8 @@ namespace Brarovo.Common.DeliveryRestrictions
 				return request.OverrideTerminalDeliveryDurationInMinutes.Value;
 			}
 
-			if (request.DeliveryRestrictions == null)
-				throw new ArgumentNullException(nameof(DeliveryRestrictionsRequest.DeliveryRestrictions));
+			if (request.DeliveryRestrictions == null && request.IsCourierDelivery)
+				return 0;
 
 			if (!request.IsCourierDelivery)
 			{

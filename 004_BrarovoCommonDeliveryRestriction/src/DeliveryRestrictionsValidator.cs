@@ -109,13 +109,13 @@ namespace Brarovo.Common.DeliveryRestrictions
 
             if (restrictions.UseSameMinSum)
             {
-                if (!(checkedSum >= restrictions.DefaultMinSum))
+                if (checkedSum < restrictions.DefaultMinSum)
                     return Brarovo.Data.CheckConditionResult.Reject(string.Format(Properties.Resources.SumIsLessThenMinimum, restrictions.DefaultMinSum.GetValueOrDefault()), deliveryDurationInMinutes, null, null);
 
                 return Brarovo.Data.CheckConditionResult.CreateAllow();
             }
 
-            if (item != null && !(checkedSum >= item.MinSum))
+            if (item != null && checkedSum < item.MinSum)
             {
               return Brarovo.Data.CheckConditionResult.Reject(string.Format(Properties.Resources.SumIsLessThenMinimum, item.MinSum.GetValueOrDefault()), deliveryDurationInMinutes, null, null);
             }
