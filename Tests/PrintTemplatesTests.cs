@@ -158,6 +158,9 @@ namespace Brarovo.Tests
             Assert.Null(potato.CostPriceSum);
             Assert.Equal(12m, model.Items[1].ContainerCount);
             Assert.Equal(3.5m, model.Items[1].ProductSalePrice);
+            var storeless = Juice<IncomingInvoiceItem>();
+            storeless.Store = null;
+            Assert.Equal(0m, Single<ModelIncomingInvoice>(new IncomingInvoiceDataProvider(Records(storeless), new IncomingInvoiceProperties { Date = Date }, false)).Items.Single().ProductSalePrice);
         }
 
         [Fact]
@@ -186,6 +189,9 @@ namespace Brarovo.Tests
             Assert.Equal("chilled", modelItem.Comment);
             Assert.Equal(4m, modelItem.ProductSalePrice);
             Assert.Equal(2.4m, modelItem.NdsSum);
+            item.Store = null;
+            properties.DefaultStore = null;
+            Assert.Equal(0m, Single<ModelOutgoingInvoice>(new OutgoingInvoiceDataProvider(Records(item), properties, balances, false)).Items.Single().ProductSalePrice);
         }
 
         [Fact]
@@ -529,6 +535,8 @@ namespace Brarovo.Tests
             Assert.NotNull(new RateSchedule().ToModelRateSchedule());
             Assert.Equal(1990, new DateInfo { Day = 1, Month = 2, Year = 1990 }.ToModelDateInfo().Year);
             Assert.Equal(90, new DayTime(90).ToModelDayTime().Minutes);
+            var sourceNature = new SourceNature { TwoLettersCode = "RU", ThreeLettersCode = "RUS" }.ToModelSourceNature();
+            Assert.Equal(new[] { "RU", "RUS" }, new[] { sourceNature.TwoLettersCode, sourceNature.ThreeLettersCode });
             var transactionType = new TransactionType("INVOICE", "Inv.").ToModelTransactionType();
             Assert.Equal(new[] { "INVOICE", "Inv." }, new[] { transactionType.Name, transactionType.ShortName });
             var documentType = DocumentType.IncomingInvoice.ToModelDocumentType();

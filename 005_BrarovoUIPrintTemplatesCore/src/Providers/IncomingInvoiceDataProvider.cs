@@ -87,7 +87,7 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 	    {
 	        List<Models.Common.IModelTemplate> result = new List<Models.Common.IModelTemplate>();
 	        var products = GetPrices(
-	            (prop, _) => prop.DefaultStore != null ? prop.DefaultStore.DepartmentEntity : _.Store.DepartmentEntity,
+	            (prop, _) => prop.DefaultStore != null ? prop.DefaultStore.DepartmentEntity : _.Store?.DepartmentEntity,
 	            prop => prop.Date,
 	            invoiceRecord => invoiceRecord.Product,
 	            invoiceRecord => invoiceRecord.Product.DefaultSize);
@@ -159,7 +159,7 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 	        return result;
 	    }
 
-	    private static DepartmentEntity DepartmentSelector(IncomingInvoiceProperties properties, InvoiceRecord item) => (properties.DefaultStore ?? item.Store).DepartmentEntity;
+	    private static DepartmentEntity DepartmentSelector(IncomingInvoiceProperties properties, InvoiceRecord item) => (properties.DefaultStore ?? item.Store)?.DepartmentEntity;
 	    private static DateTime DateSelector(IncomingInvoiceProperties properties) => properties.Date;
 	    private static Product ProductSelector(InvoiceRecord record) => record.Product;
 	    private static ProductSize ProductSizeSelector(InvoiceRecord record) => record.Product.DefaultSize;

@@ -150,7 +150,7 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 
 		private static DepartmentEntity DepartmentSelector(OutgoingInvoiceProperties properties, InvoiceRecord item)
 		{
-			return properties.DefaultStore?.DepartmentEntity ?? item.Store.DepartmentEntity;
+			return properties.DefaultStore?.DepartmentEntity ?? item.Store?.DepartmentEntity;
 		}
 
 		private static DateTime DateSelector(OutgoingInvoiceProperties properties)
