@@ -111,6 +111,11 @@ namespace Brarovo.Tests
             Assert.Equal(new[] { "Setup.exe", Path.Combine("data", "readme.txt") }, release.Content.Values);
             Assert.Equal(new Uri(context.UpdateUri, "bin/data/readme.txt"), release.Content.Keys.Last());
             Assert.Equal(UpdaterStatusType.NotExecuted, updater.Status);
+
+            // Первый файл лежит глубже следующего: общая папка укорачивается до bin.
+            Publish(null, ("bin/data/readme.txt", "readme"), ("bin/Setup.exe", "setup"), ("bin/data/notes.txt", "notes"));
+            Assert.Equal(new[] { Path.Combine("data", "readme.txt"), "Setup.exe", Path.Combine("data", "notes.txt") },
+                Assert.Single((await updater.GetUpdateInfoAsync(context)).ApplicableUpdates).Content.Values);
         }
 
         [Fact]
@@ -151,6 +156,8 @@ namespace Brarovo.Tests
 
             var target = updater.GetTargetDirectory(release.Version);
             Assert.Equal(UpdaterStatusType.Complete, updater.Status);
+            updater.Resume();
+            Assert.Equal(UpdaterStatusType.Complete, updater.Status);
             Assert.True(updater.IsUpdateReady(release));
             Assert.Equal("readme", File.ReadAllText(Path.Combine(target, "data", "readme.txt")));
             Assert.Equal(new[] { target }, Directory.GetDirectories(updater.UpdatesStorageRootPath));
@@ -169,6 +176,11 @@ namespace Brarovo.Tests
             await updater.EnsureUpdateOnStorage(context, release);
             Assert.Equal(UpdaterStatusType.Complete, updater.Status);
             Assert.Equal("README", File.ReadAllText(readme));
+
+            // Один источник в двух местах одного пакета.
+            var twice = await new DownloadManager(new BuiltinDownloadEngine(), Path.Combine(folder, "storage"))
+                .QueueBatchAsync("twice", new[] { (context.GetFileLocationUri("Setup.exe"), "Setup.exe"), (context.GetFileLocationUri("Setup.exe"), Path.Combine("copy", "Setup.exe")) });
+            Assert.Equal(new[] { "setup", "setup" }, (await twice.Run(null, CancellationToken.None)).Select(File.ReadAllText));
         }
 
         [Fact]

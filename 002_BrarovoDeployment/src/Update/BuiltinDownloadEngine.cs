@@ -107,7 +107,7 @@ namespace Brarovo.Deployment.Update
                 return new KeyValuePair<FileDownloadContext, string>(context, entry.TargetFilePath);
             })).ConfigureAwait(false);
 
-            return new InternalFileBatch(list.ToDictionary(pair => pair.Key, pair => pair.Value));
+            return new InternalFileBatch(list);
         }
 
         private sealed class FileDownloadContext
@@ -123,11 +123,11 @@ namespace Brarovo.Deployment.Update
         }
         private sealed class InternalFileBatch : IDownloadFileBatch
         {
-            public InternalFileBatch(IDictionary<FileDownloadContext, string> content)
+            public InternalFileBatch(ICollection<KeyValuePair<FileDownloadContext, string>> content)
             {
                 Files = content ?? throw new ArgumentNullException(nameof(content));
                 TotalSize = Files.Aggregate(0L, (i, pair) => i + pair.Key.Size);
-                CachedSize = content.Keys.Aggregate(0L, (i, context) =>
+                CachedSize = content.Select(pair => pair.Key).Aggregate(0L, (i, context) =>
                 {
                     var path = context.CachePath;
                     if (context.LoaderTask != null && context.LoaderTask.Status == TaskStatus.RanToCompletion) path = context.LoaderTask.Result;
@@ -136,7 +136,7 @@ namespace Brarovo.Deployment.Update
                 });
             }
 
-            private IDictionary<FileDownloadContext, string> Files { get; }
+            private ICollection<KeyValuePair<FileDownloadContext, string>> Files { get; }
 
             private readonly Dictionary<Uri, DownloadProgressInfo> jobRunDetails = new Dictionary<Uri, DownloadProgressInfo>();
             private readonly ManualResetEventSlim suspendNotificationsEvent = new ManualResetEventSlim(true);

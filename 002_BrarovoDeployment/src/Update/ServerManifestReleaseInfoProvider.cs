@@ -96,7 +96,7 @@ namespace Brarovo.Deployment.Update
                     i++;
                 }
 
-                if (seek)
+                if (seek || i < commonParts.Count)
                     commonParts.RemoveRange(i, commonParts.Count - i);
             }
 

@@ -291,9 +291,9 @@ namespace Brarovo.Deployment.Update {
         /// Возобновляет загрузку.
         /// </summary>
         public void Resume() {
-            // Pause is not counted by IsUpdating, so a paused updater passes this check. Without a
-            // job nothing happens.
-            if (IsUpdating || currentJob == null) return;
+            // Only a paused download is resumed: a running, finished, failed or canceled one is
+            // left as it is. Without a job nothing happens.
+            if (Status != UpdaterStatusType.Pause || currentJob == null) return;
             Log.Info($"Resume operation initiated");
             Status = UpdaterStatusType.Downloading;
             currentJob.Resume();
