@@ -176,6 +176,16 @@ namespace Brarovo.Tests
                         started.WaitForExit();
                     }
                 }
+
+                // Запускающий файл сразу завершается, запустив BackOffice: процесс находится по имени.
+                var program = Path.Combine(root, "RMS", "BackOffice.exe");
+                File.Move(office.ExecutableFilePath, program);
+                WriteScript(office.ExecutableFilePath, "\"" + program + "\" &");
+                using (var launched = await office.Execute())
+                {
+                    launched.Kill();
+                    launched.WaitForExit();
+                }
             }
             finally
             {

@@ -69,9 +69,13 @@ namespace Brarovo.Deployment
                 }
 
                 if (process != null) {
-                    // The started process can have a different name, for example a launcher. In
-                    // that case it is disposed, and the target is found by name below.
-                    if (process.ProcessName.Equals(processname, StringComparison.InvariantCultureIgnoreCase)) {
+                    // The started process can have a different name, for example a launcher, or
+                    // have already exited, so that its name can't be read. In that case it is
+                    // disposed, and the target is found by name below.
+                    bool isTarget;
+                    try { isTarget = process.ProcessName.Equals(processname, StringComparison.InvariantCultureIgnoreCase); }
+                    catch (InvalidOperationException) { isTarget = false; }
+                    if (isTarget) {
                         return process;
                     }
                     using (process) {} // process disposed, dismiss it to get a valid one by name later
