@@ -86,11 +86,7 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 	    public override List<Models.Common.IModelTemplate> ConvertToModels()
 	    {
 	        List<Models.Common.IModelTemplate> result = new List<Models.Common.IModelTemplate>();
-	        var products = GetPrices(
-	            (prop, _) => prop.DefaultStore != null ? prop.DefaultStore.DepartmentEntity : _.Store?.DepartmentEntity,
-	            prop => prop.Date,
-	            invoiceRecord => invoiceRecord.Product,
-	            invoiceRecord => invoiceRecord.Product.DefaultSize);
+	        var products = GetPrices(DepartmentSelector, DateSelector, ProductSelector, ProductSizeSelector);
 
             foreach (KeyValuePair<List<InvoiceRecord>, IncomingInvoiceProperties> container in Containers)
 	        {
