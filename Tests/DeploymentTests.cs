@@ -183,6 +183,7 @@ namespace Brarovo.Tests
                 WriteScript(office.ExecutableFilePath, "\"" + program + "\" &");
                 using (var launched = await office.Execute())
                 {
+                    Assert.Equal("BackOffice", launched.ProcessName);
                     launched.Kill();
                     launched.WaitForExit();
                 }
