@@ -78,9 +78,9 @@ namespace Brarovo.Deployment.Update
             request.Method = WebRequestMethods.Http.Head;
             using (var response = await request.GetResponseAsync().ConfigureAwait(false))
             {
-                var tuple = cache.Get(request.RequestUri, response.Headers);
+                var cachePath = cache.Get(request.RequestUri, response.Headers);
 
-                var context = fileContextCache.GetOrAdd(tuple,
+                return fileContextCache.GetOrAdd(cachePath,
                     _ =>
                         new FileDownloadContext
                         {
@@ -88,11 +88,10 @@ namespace Brarovo.Deployment.Update
                             Size = response.ContentLength,
                             LastModified = (response as HttpWebResponse)?.LastModified ?? DateTime.Now,
                             SupportsResume = string.Equals(response.Headers[HttpResponseHeader.AcceptRanges], "bytes", StringComparison.OrdinalIgnoreCase),
-                            CachePath = tuple,
+                            CachePath = cachePath,
                             Progress = new Progress<DownloadProgressInfo>(),
                             CancelationEvent = new CountdownEvent(0)
                         });
-                return context;
             }
         }
 
@@ -153,7 +152,7 @@ namespace Brarovo.Deployment.Update
                     var targetFile = new FileInfo(entry.Value);
                     if (targetFile.Exists)
                     {
-                        Log.InfoFormat("Target file from {0} is already downloaded to: {1}", entry.Key.Uri, entry.Value);
+                        Log.InfoFormat("Target file from {0} is already downloaded to: {1}", context.Uri, entry.Value);
                         if (targetFile.Length != context.Size || File.GetLastWriteTime(targetFile.FullName) != context.LastModified)
                         {
                             Log.Warn("Downloaded file is not valid. Deleting and reloading new copy from source.");
@@ -171,7 +170,7 @@ namespace Brarovo.Deployment.Update
                             long total;
                             lock (jobRunDetails)
                             {
-                                jobRunDetails[entry.Key.Uri] = value;
+                                jobRunDetails[context.Uri] = value;
                                 total = jobRunDetails.Aggregate(0L,
                                     (i, pair) => i + pair.Value.TotalBytesDownloaded);
 
@@ -182,7 +181,7 @@ namespace Brarovo.Deployment.Update
                         }
                         finally
                         {
-                            Monitor.Exit(entry.Key);
+                            Monitor.Exit(context);
                         }
                     };
 
@@ -239,7 +238,7 @@ namespace Brarovo.Deployment.Update
                     }
                     catch (Exception ex)
                     {
-                        Log.InfoFormat("Canceling file {0} => {1}, Reason: {2}", entry.Key.Uri, targetFile.FullName, ex.Message);
+                        Log.InfoFormat("Canceling file {0} => {1}, Reason: {2}", context.Uri, targetFile.FullName, ex.Message);
                         Task task = null;
 
                         lock (context)
@@ -299,8 +298,8 @@ namespace Brarovo.Deployment.Update
                 {
                     RegisteredWaitHandle registration = ThreadPool.RegisterWaitForSingleObject(
                         context.CancelationEvent.WaitHandle, 
-                        (state, @out) => ((CancellationTokenSource)state).Cancel(), 
-                        cts, -1, true);
+                        (state, timedOut) => ((CancellationTokenSource)state).Cancel(), 
+                        cts, Timeout.Infinite, true);
                     try
                     {
                         var cached = new FileInfo(context.CachePath);

@@ -24,8 +24,7 @@ namespace Brarovo.Deployment.Update
             if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
 
             var fileInfo = new FileInfo(file);
-            var size = -1L;
-            long.TryParse(headers[HttpResponseHeader.ContentLength], out size);
+            long.TryParse(headers[HttpResponseHeader.ContentLength], out var size);
             if ((fileInfo.Exists && fileInfo.Length > size) || !string.Equals(headers[HttpResponseHeader.AcceptRanges], "bytes", StringComparison.OrdinalIgnoreCase))
             {
                 // either size is changed or it has no byte ranges support and resume download capability.
@@ -48,8 +47,8 @@ namespace Brarovo.Deployment.Update
         {
             var md5Tag = ConvertToCacheName(headers?[HttpResponseHeader.ETag] ?? string.Empty);
             var md5Uri = ConvertToCacheName(uri.ToString());
-            var fold = Path.Combine(cacheRoot, md5Uri);
-            return (fold, Path.Combine(fold, md5Tag));
+            var directory = Path.Combine(cacheRoot, md5Uri);
+            return (directory, Path.Combine(directory, md5Tag));
         }
 
         private static string ConvertToCacheName(string input)

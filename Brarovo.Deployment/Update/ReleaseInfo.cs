@@ -28,11 +28,9 @@ namespace Brarovo.Deployment.Update
         {
             if (content == null) throw new ArgumentNullException(nameof(content));
 
-            Version result;
-
             return new ReleaseInfo
             {
-                Version = Version.TryParse(version, out result) ? result : new Version(),
+                Version = Version.TryParse(version, out var parsed) ? parsed : new Version(),
                 Size = size,
                 Content = content.ToDictionary(tuple => tuple.source, tuple => tuple.localPath),
                 EntryValidator = validator ?? ((_, __) => /*skip by default*/true)

@@ -81,22 +81,20 @@ namespace Brarovo.Deployment.Update
             commonParts.RemoveAt(commonParts.Count - 1); //не учитываем последний сегмент, т.к. это имя файла
 
             var uris = locations.Select(uri => (uri, parts: uri.LocalPath.Split(delimiters, StringSplitOptions.RemoveEmptyEntries))).ToArray();
-            foreach (var (_, value) in uris.Skip(1))
+            foreach (var (_, path) in uris.Skip(1))
             {
                 if (commonParts.Count == 0)
                     break;
 
-                var path = value;
                 int i = 0;
-                bool seek = true;
                 while (i < Math.Min(commonParts.Count, path.Length - 1))
                 {
-                    if (seek = !commonParts[i].Equals(path[i], StringComparison.InvariantCultureIgnoreCase))
+                    if (!commonParts[i].Equals(path[i], StringComparison.InvariantCultureIgnoreCase))
                         break;
                     i++;
                 }
 
-                if (seek || i < commonParts.Count)
+                if (i < commonParts.Count)
                     commonParts.RemoveRange(i, commonParts.Count - i);
             }
 

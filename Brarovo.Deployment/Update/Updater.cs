@@ -179,8 +179,8 @@ namespace Brarovo.Deployment.Update {
                    .AsParallel()
                    .All(
                        pair => {
-                           var target1 = Path.Combine(updatePath, pair.Value);
-                           return File.Exists(target1) && target.EntryValidator(pair.Key, target1);
+                           var filePath = Path.Combine(updatePath, pair.Value);
+                           return File.Exists(filePath) && target.EntryValidator(pair.Key, filePath);
                        });
         }
 
@@ -189,7 +189,7 @@ namespace Brarovo.Deployment.Update {
         /// </summary>
         /// <param name="version">Версия обновления.</param>
         /// <returns>Путь к директории.</returns>
-        public string GetTargetDirectory(System.Version version) {
+        public string GetTargetDirectory(Version version) {
             // The version string is normalized into a file-system name, with ' ' passed as the
             // replacement character.
             return Path.Combine(UpdatesStorageRootPath, FileHelper.NormalizeFileName(version.ToString(), ' '));
@@ -212,7 +212,7 @@ namespace Brarovo.Deployment.Update {
                     UpdateInfo updInfo = await InternalGetUpdateInfoAsync(ctx, token).ConfigureAwait(false);
                     // Takes the last applicable release. When there is none, target stays null,
                     // nothing is downloaded and null is returned.
-                    target = updInfo?.ApplicableUpdates.LastOrDefault();
+                    target = updInfo.ApplicableUpdates.LastOrDefault();
                 }
 
                 if (target != null) {
@@ -294,7 +294,7 @@ namespace Brarovo.Deployment.Update {
             // Only a paused download is resumed: a running, finished, failed or canceled one is
             // left as it is. Without a job nothing happens.
             if (Status != UpdaterStatusType.Pause || currentJob == null) return;
-            Log.Info($"Resume operation initiated");
+            Log.Info("Resume operation initiated");
             Status = UpdaterStatusType.Downloading;
             currentJob.Resume();
         }
@@ -335,7 +335,7 @@ namespace Brarovo.Deployment.Update {
         }
 
         /// <summary>
-        /// Текущая версия обновлятора.
+        /// Версия загружаемого обновления.
         /// </summary>
         public string Version { get; private set; }
 
@@ -501,7 +501,7 @@ namespace Brarovo.Deployment.Update {
                         case RunApplicationResult.ExecuteApplicationResult.UnknownError:
                             throw new UpdateLaunchingFailedException("Autoupdate service invocation error", result.Error);
                         default:
-                            throw new UpdateLaunchingFailedException($"Autoupdate service encountered  a error ({result?.ExecutionResult}, ExitCode = {result?.ExitCode}).", null);
+                            throw new UpdateLaunchingFailedException($"Autoupdate service encountered  a error ({result.ExecutionResult}, ExitCode = {result.ExitCode}).", null);
                     }
                 }
                 Log.Warn("Autoupdate service is failed to run update.");
@@ -532,7 +532,7 @@ namespace Brarovo.Deployment.Update {
         }
 
         /// <summary>
-        /// Обработчик события, оповещающего о текущем статус обновления.
+        /// Обработчик события, оповещающего о ходе обновления.
         /// </summary>
         private void OnUpdaterProgressChanged(UpdaterOperationType operationType, bool isIndeterminate,
             DownloadProgressInfo downloadProgressInfo) {
@@ -619,7 +619,7 @@ namespace Brarovo.Deployment.Update {
 
             try {
                 File.WriteAllText(updateCmdFilePath, stringBuilder.ToString());
-                Log.Info($"File successfully created");
+                Log.Info("File successfully created");
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) {
                 Log.Error("Error creating file", e);
