@@ -285,7 +285,7 @@ namespace Brarovo.Common.DeliveryRestrictions
 			}
 
 			var message = AppendDeliveryCostMessage(request, Resources.CannotFindSuitableDeliveryTerminal);
-			return CheckConditionResult.Reject(message, CalculateDeliveryDuration(request, null), null, null);
+			return CheckConditionResult.Reject(message, CalculateDeliveryDuration(request, null));
 		}
 
 		[NotNull]
@@ -336,7 +336,7 @@ namespace Brarovo.Common.DeliveryRestrictions
 			}
 
 			//Ограничений по зонам нет или заказ самовывоз - используем все ограничения из списка.
-			FindRestrictionItemsByAddressResult result2 = new FindRestrictionItemsByAddressResult();
+			var allRestrictionsResult = new FindRestrictionItemsByAddressResult();
 			foreach (var restrictionItem in deliveryRestrictions.Restrictions)
 			{
 				long deliveryDuration = CalculateDeliveryDuration(request, restrictionItem);
@@ -345,10 +345,10 @@ namespace Brarovo.Common.DeliveryRestrictions
 					request.IsCourierDelivery, deliveryDuration);
 				if (deliveryDateResult.Allow && minSumCheckResult.Allow)
 				{
-					result2.Found.Add(restrictionItem);
+					allRestrictionsResult.Found.Add(restrictionItem);
 				}
 			}
-			return result2;
+			return allRestrictionsResult;
 		}
 
 		[NotNull]
@@ -426,7 +426,7 @@ namespace Brarovo.Common.DeliveryRestrictions
 			if (request == null) throw new ArgumentNullException("request");
 			if (errorMessage == null) throw new ArgumentNullException(nameof(errorMessage));
 
-			var deliveryRestrictions = request?.DeliveryRestrictions;
+			var deliveryRestrictions = request.DeliveryRestrictions;
 			if (deliveryRestrictions != null &&
 				deliveryRestrictions.AddDeliveryServiceCost &&
 				!deliveryRestrictions.UseSameDeliveryServiceProduct &&
@@ -526,8 +526,8 @@ namespace Brarovo.Common.DeliveryRestrictions
 
 			Guid? terminalId = null;
 
-			if (request is DeliveryCheckRestrictionsRequest verify)
-				terminalId = verify.DeliveryTerminalId;
+			if (request is DeliveryCheckRestrictionsRequest checkRequest)
+				terminalId = checkRequest.DeliveryTerminalId;
 
 			return new AssignationRequest(request.IsCourierDelivery,
 				request.DeliveryDate.ToString(@"yyyy\/MM\/dd HH\:mm zzz"), request.DeliverySum,
@@ -563,7 +563,7 @@ namespace Brarovo.Common.DeliveryRestrictions
 
 			var found = request.IsCourierDelivery ? GetRestrictions(request, deliveryRestrictions) : null;
 			var connectionError = found != null && found.ConnectionError;
-			if (!deliveryRestrictions.Restrictions.Any() | connectionError)
+			if (!deliveryRestrictions.Restrictions.Any() || connectionError)
 			{
 				var commonResult = CheckConditionResult.CreateAllow(CalculateDeliveryDuration(request, null), connectionError ? Resources.CommunicationWithServerLostAttention : null);
 				if (found != null)
@@ -607,11 +607,11 @@ namespace Brarovo.Common.DeliveryRestrictions
 				Location = orderLocation;
 			}
 
-			internal FindRestrictionItemsByAddressResult(bool geocodeServiceError, bool connectionError = false, bool geocodeError = false)
+			internal FindRestrictionItemsByAddressResult(bool geocodeServiceError, bool connectionError = false, bool addressNotFoundError = false)
 			{
 				GeocodeServiceError = geocodeServiceError;
 				ConnectionError = connectionError;
-				AddressNotFoundError = geocodeError;
+				AddressNotFoundError = addressNotFoundError;
 			}
 
 			internal FindRestrictionItemsByAddressResult()

@@ -20,7 +20,7 @@ namespace Brarovo.Common.DeliveryRestrictions
         }
 
         [NotNull]
-        internal Brarovo.Data.CheckConditionResult FitToDate(
+        internal CheckConditionResult FitToDate(
             [NotNull] IDeliveryRestrictions restrictions, [CanBeNull] IDeliveryRestrictionItem item,
             DateTime? checkedDate, long deliveryDurationInMinutes)
         {
@@ -28,7 +28,7 @@ namespace Brarovo.Common.DeliveryRestrictions
                 throw new ArgumentNullException(nameof(restrictions));
 
             if (!checkedDate.HasValue)
-                return Brarovo.Data.CheckConditionResult.CreateAllow();
+                return CheckConditionResult.CreateAllow();
 
             //IMPORTANT!
             //All time calculations are done in local time
@@ -36,8 +36,8 @@ namespace Brarovo.Common.DeliveryRestrictions
             var weekDayMark = 1 << (DateTimeUtils.GetDayOfWeekNumber(checkedDateReduceDuration.DayOfWeek));
             if (!restrictions.UseSameRestrictionsOnAllWeek && item != null && (item.WeekMap & weekDayMark) <= 0)
             {
-                return Brarovo.Data.CheckConditionResult.Reject(Properties.Resources.DayOfTheWeekIsUnacceptable,
-                    deliveryDurationInMinutes, null, null);
+                return CheckConditionResult.Reject(Properties.Resources.DayOfTheWeekIsUnacceptable,
+                    deliveryDurationInMinutes);
             }
 
             if (restrictions.UseSameWorkTimeInterval)
@@ -45,24 +45,24 @@ namespace Brarovo.Common.DeliveryRestrictions
                 if (!CheckFrom(restrictions.DefaultFrom, restrictions.DefaultTo, checkedDateReduceDuration) ||
                     !CheckTo(restrictions.DefaultFrom, restrictions.DefaultTo, checkedDate.Value))
                 {
-                    return Brarovo.Data.CheckConditionResult.Reject(
+                    return CheckConditionResult.Reject(
                         string.Format(
                             Properties.Resources.DeliveryTimeIsUnacceptable,
                             restrictions.DefaultFrom.ToTimeSpan().ToString(@"hh\:mm"),
-                            restrictions.DefaultTo.ToTimeSpan().ToString(@"hh\:mm")), deliveryDurationInMinutes, null, null);
+                            restrictions.DefaultTo.ToTimeSpan().ToString(@"hh\:mm")), deliveryDurationInMinutes);
                 }
 
-                return Brarovo.Data.CheckConditionResult.CreateAllow();
+                return CheckConditionResult.CreateAllow();
             }
 
             if (item != null && (!CheckFrom(item.From, item.To, checkedDateReduceDuration) ||
                                  !CheckTo(item.From, item.To, checkedDate.Value)))
             {
-                return Brarovo.Data.CheckConditionResult.Reject(
-                    Properties.Resources.DeliveryTimeIsUnacceptableToRestrictionItem, deliveryDurationInMinutes, null, null);
+                return CheckConditionResult.Reject(
+                    Properties.Resources.DeliveryTimeIsUnacceptableToRestrictionItem, deliveryDurationInMinutes);
             }
             
-            return Brarovo.Data.CheckConditionResult.CreateAllow();
+            return CheckConditionResult.CreateAllow();
         }
         
         private bool CheckFrom(DayTime from, DayTime to, DateTime checkedDate)
@@ -102,25 +102,25 @@ namespace Brarovo.Common.DeliveryRestrictions
         }
 
         [NotNull]
-        internal Brarovo.Data.CheckConditionResult CheckMinSum([NotNull] IDeliveryRestrictions restrictions, [CanBeNull] IDeliveryRestrictionItem item, decimal? checkedSum, bool isCouriorDelivery, long deliveryDurationInMinutes)
+        internal CheckConditionResult CheckMinSum([NotNull] IDeliveryRestrictions restrictions, [CanBeNull] IDeliveryRestrictionItem item, decimal? checkedSum, bool isCourierDelivery, long deliveryDurationInMinutes)
         {
-            if (checkedSum == null || !isCouriorDelivery)
-                return Brarovo.Data.CheckConditionResult.CreateAllow();
+            if (checkedSum == null || !isCourierDelivery)
+                return CheckConditionResult.CreateAllow();
 
             if (restrictions.UseSameMinSum)
             {
                 if (checkedSum < restrictions.DefaultMinSum)
-                    return Brarovo.Data.CheckConditionResult.Reject(string.Format(Properties.Resources.SumIsLessThenMinimum, restrictions.DefaultMinSum.GetValueOrDefault()), deliveryDurationInMinutes, null, null);
+                    return CheckConditionResult.Reject(string.Format(Properties.Resources.SumIsLessThenMinimum, restrictions.DefaultMinSum.GetValueOrDefault()), deliveryDurationInMinutes);
 
-                return Brarovo.Data.CheckConditionResult.CreateAllow();
+                return CheckConditionResult.CreateAllow();
             }
 
             if (item != null && checkedSum < item.MinSum)
             {
-              return Brarovo.Data.CheckConditionResult.Reject(string.Format(Properties.Resources.SumIsLessThenMinimum, item.MinSum.GetValueOrDefault()), deliveryDurationInMinutes, null, null);
+              return CheckConditionResult.Reject(string.Format(Properties.Resources.SumIsLessThenMinimum, item.MinSum.GetValueOrDefault()), deliveryDurationInMinutes);
             }
 
-            return Brarovo.Data.CheckConditionResult.CreateAllow();
+            return CheckConditionResult.CreateAllow();
         }
     }
 }

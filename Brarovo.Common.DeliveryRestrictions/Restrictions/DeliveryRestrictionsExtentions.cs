@@ -10,14 +10,14 @@ namespace Brarovo.Common.DeliveryRestrictions.Restrictions
         private static readonly DeliveryRestrictionsValidator Validator = new DeliveryRestrictionsValidator();
 
         [NotNull]
-        public static Brarovo.Data.CheckConditionResult FitToDate(this IDeliveryRestrictions restrictions, [CanBeNull] IDeliveryRestrictionItem item,
+        public static CheckConditionResult FitToDate(this IDeliveryRestrictions restrictions, [CanBeNull] IDeliveryRestrictionItem item,
             DateTime checkedDate, long deliveryDurationInMinutes)
         {
             return Validator.FitToDate(restrictions, item, checkedDate, deliveryDurationInMinutes);
         }
 
         [NotNull]
-        public static Brarovo.Data.CheckConditionResult CheckMinSum([NotNull] this IDeliveryRestrictions restrictions, [CanBeNull] IDeliveryRestrictionItem item, decimal checkedSum, bool isCourierDelivery, long deliveryDurationInMinutes)
+        public static CheckConditionResult CheckMinSum([NotNull] this IDeliveryRestrictions restrictions, [CanBeNull] IDeliveryRestrictionItem item, decimal checkedSum, bool isCourierDelivery, long deliveryDurationInMinutes)
         {
             return Validator.CheckMinSum(restrictions, item, checkedSum, isCourierDelivery, deliveryDurationInMinutes);
         }
