@@ -149,7 +149,7 @@ namespace Brarovo.Licensing.Core
 
         public IEnumerable<Pair<int, Restriction>> GetAllRestrictions()
         {
-            return restrictionsByModule.SelectMany(pair => pair.Value.Select(pair2 => new Pair<int, Restriction>(pair.Key, pair2.Value)));
+            return restrictionsByModule.SelectMany(pair => pair.Value.Select(restrictionPair => new Pair<int, Restriction>(pair.Key, restrictionPair.Value)));
         }
 
         private static string ObjectToString(object threshold)
@@ -157,26 +157,23 @@ namespace Brarovo.Licensing.Core
             if (threshold == null)
                 return string.Empty;
             if (threshold is DateTime)
-            {
-                var datetime = (DateTime) threshold;
-                return datetime.ToShortDateString();
-            }
+                return ((DateTime) threshold).ToShortDateString();
             var connectionsAndExpirations = threshold as ConnectionsAndExpirations;
             if (connectionsAndExpirations == null)
                 return threshold.ToString();
             var builder = new StringBuilder();
-            foreach (var pair in connectionsAndExpirations.List)
+            foreach (var item in connectionsAndExpirations.List)
             {
                 if (builder.Length > 0)
                     builder.Append(' ', 28);
 
                 builder.AppendFormat(
                     "{0, 4} ({1} {2} {3} {4}){5}",
-                    pair.ConnectionsCount,
+                    item.ConnectionsCount,
                     Resources.RestrictionConnectionsAndExpirations_From,
-                    pair.From.HasValue ? pair.From.Value.ToString("d") : "...",
+                    item.From.HasValue ? item.From.Value.ToString("d") : "...",
                     Resources.RestrictionConnectionsAndExpirations_To,
-                    pair.To.HasValue ? pair.To.Value.ToString("d") : "...",
+                    item.To.HasValue ? item.To.Value.ToString("d") : "...",
                     Environment.NewLine);
             }
             return builder.Remove(builder.Length - 2, 2).ToString();
@@ -195,19 +192,19 @@ namespace Brarovo.Licensing.Core
             builder.AppendLine();
             foreach (var pair in restrictionsByModule)
             {
-                var str = moduleNames != null && moduleNames.ContainsKey(pair.Key)
+                var moduleName = moduleNames != null && moduleNames.ContainsKey(pair.Key)
                     ? moduleNames[pair.Key]
                     : ModuleId.GetName(pair.Key);
-                var str2 = string.Format("{0} ({1})", str, pair.Key);
+                var moduleCaption = string.Format("{0} ({1})", moduleName, pair.Key);
                 var primaryThreshold =
                     pair.Value.Select(x => x.Value.Threshold).OfType<ConnectionsAndExpirations>().FirstOrDefault();
                 if (primaryThreshold != null)
-                    builder.AppendFormat("{0,-100}: {1}", str2, ObjectToString(primaryThreshold)).AppendLine();
+                    builder.AppendFormat("{0,-100}: {1}", moduleCaption, ObjectToString(primaryThreshold)).AppendLine();
                 else
-                    builder.AppendLine(str2);
-                foreach (var pair2 in pair.Value.Where(restriction => restriction.Value.Threshold != (object)primaryThreshold))
+                    builder.AppendLine(moduleCaption);
+                foreach (var restrictionPair in pair.Value.Where(restriction => restriction.Value.Threshold != primaryThreshold))
                 {
-                    builder.AppendFormat("  {0,-24}: {1}\r\n", pair2.Key.GetName(), ObjectToString(pair2.Value.Threshold));
+                    builder.AppendFormat("  {0,-24}: {1}\r\n", restrictionPair.Key.GetName(), ObjectToString(restrictionPair.Value.Threshold));
                 }
             }
             return builder.ToString();

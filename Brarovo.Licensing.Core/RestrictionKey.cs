@@ -11,10 +11,10 @@ namespace Brarovo.Licensing.Core
         [DataMember]
         private readonly RestrictionId second;
 
-        public RestrictionKey(int moduleId, RestrictionId second)
+        public RestrictionKey(int moduleId, RestrictionId restrictionId)
         {
             this.moduleId = moduleId;
-            this.second = second;
+            this.second = restrictionId;
         }
 
         public override int GetHashCode()
