@@ -43,9 +43,8 @@ namespace Brarovo.Deployment
             }
             // Takes the first non-null component in the set's enumeration order, which HashSet
             // does not guarantee.
-            IProductComponent component = products.Select(deployment => deployment.GetComponent(identity))
-                                                  .FirstOrDefault(comp => comp != null);
-            return component;
+            return products.Select(deployment => deployment.GetComponent(identity))
+                           .FirstOrDefault(comp => comp != null);
         }
         
         public bool IsComponentInstalled(BackVisualizationMode edition, ProductComponentIdentity identity) {

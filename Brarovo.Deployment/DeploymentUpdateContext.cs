@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -66,10 +65,10 @@ namespace Brarovo.Deployment
         /// </summary>
         public static Uri GetServerRootUri(Uri uri) {
             uri = EnsureTrailingSlash(uri);
-            const string relativeRef = "/";
+            const string separator = "/";
             const string parentFolder = "..";
             int i = Array.FindLastIndex(uri.Segments, s => s == "update/");
-            string path = string.Join(relativeRef, Enumerable.Repeat(parentFolder, i < 0 ? 0 : uri.Segments.Length - i));
+            string path = string.Join(separator, Enumerable.Repeat(parentFolder, i < 0 ? 0 : uri.Segments.Length - i));
             return new Uri(uri, path);
         }
 

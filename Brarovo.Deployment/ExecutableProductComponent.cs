@@ -10,10 +10,10 @@ namespace Brarovo.Deployment
     {
         const long TimeoutMilliseconds = 10000;
         const int ProbeIntervalMilliseconds = 250;
-        const string LogComponentNeverExecuted = "{0} has never been executed.";
+        const string ComponentNeverExecutedFormat = "{0} has never been executed.";
         
         readonly string executable;
-        readonly string processname;
+        readonly string processName;
 
         static class NativeErrors
         {
@@ -22,17 +22,17 @@ namespace Brarovo.Deployment
             public const int ERROR_ACCESS_DENIED = 5;
         }
 
-        public ExecutableProductComponent(IProductDeployment parent, string subfolder, string subkey, string executable, string processname = null) : base(parent, subfolder, subkey) {
+        public ExecutableProductComponent(IProductDeployment parent, string subfolder, string subkey, string executable, string processName = null) : base(parent, subfolder, subkey) {
             if (string.IsNullOrEmpty(executable)) {
                 throw new ArgumentException(nameof(executable));
             }
-            if (string.IsNullOrEmpty(processname)) {
+            if (string.IsNullOrEmpty(processName)) {
                 // Defaults to the file name without its extension, which is the form
                 // Process.GetProcessesByName matches.
-                processname = Path.GetFileNameWithoutExtension(executable);
+                processName = Path.GetFileNameWithoutExtension(executable);
             }
             this.executable = executable;
-            this.processname = processname;
+            this.processName = processName;
         }
 
         public string ExecutableFilePath { get { return Path.Combine(InstallPath, executable); } }
@@ -40,7 +40,7 @@ namespace Brarovo.Deployment
         public Task<Process> Execute() {
             // Any running process with this name is reused, whatever path it was started from. If
             // there are several, the first one found is used.
-            Process result = Process.GetProcessesByName(processname).FirstOrDefault();
+            Process result = Process.GetProcessesByName(processName).FirstOrDefault();
             if (result != null) {
                 return Task.FromResult(result);
             }
@@ -73,7 +73,7 @@ namespace Brarovo.Deployment
                     // have already exited, so that its name can't be read. In that case it is
                     // disposed, and the target is found by name below.
                     bool isTarget;
-                    try { isTarget = process.ProcessName.Equals(processname, StringComparison.InvariantCultureIgnoreCase); }
+                    try { isTarget = process.ProcessName.Equals(processName, StringComparison.InvariantCultureIgnoreCase); }
                     catch (InvalidOperationException) { isTarget = false; }
                     if (isTarget) {
                         return process;
@@ -86,7 +86,7 @@ namespace Brarovo.Deployment
                 // Polls every 250 ms until 10 seconds have elapsed, and always checks at least
                 // once.
                 do {
-                    process = Process.GetProcessesByName(processname).FirstOrDefault();
+                    process = Process.GetProcessesByName(processName).FirstOrDefault();
                     if (process != null) {
                     	return process;
                     }
@@ -94,7 +94,7 @@ namespace Brarovo.Deployment
                 } while (timer.ElapsedMilliseconds < TimeoutMilliseconds);
 
                 // No process with this name appeared before the timeout.
-                throw new InvalidOperationException(string.Format(LogComponentNeverExecuted, processname));
+                throw new InvalidOperationException(string.Format(ComponentNeverExecutedFormat, processName));
             });
         }
     }

@@ -30,16 +30,16 @@ namespace Brarovo.Deployment
 			using (var upgradeCodes = Registry.LocalMachine.OpenSubKey(UpgradeCodeRegistryKey))
 			{
 				if (upgradeCodes == null) return null;
-				foreach (string registryProductLink in upgradeCodes.GetSubKeyNames())
+				foreach (string packedUpgradeCode in upgradeCodes.GetSubKeyNames())
 				{
-					using (var registryProductGuids = upgradeCodes.OpenSubKey(registryProductLink))
+					using (var upgradeCodeKey = upgradeCodes.OpenSubKey(packedUpgradeCode))
 					{
-						if (registryProductGuids == null) continue;
+						if (upgradeCodeKey == null) continue;
 
-						var registryProductGuidValues = registryProductGuids.GetValueNames();
-						if (registryProductGuidValues.Any(s => s.IndexOf(productCodeSearchString, StringComparison.OrdinalIgnoreCase) >= 0))
+						var packedProductCodes = upgradeCodeKey.GetValueNames();
+						if (packedProductCodes.Any(s => s.IndexOf(productCodeSearchString, StringComparison.OrdinalIgnoreCase) >= 0))
 						{
-							var packedGuid = registryProductGuids.Name.Split('\\').LastOrDefault();
+							var packedGuid = upgradeCodeKey.Name.Split('\\').LastOrDefault();
 							return packedGuid.GetUnpackedGuid();
 						}
 					}

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -145,21 +144,19 @@ namespace Brarovo.Deployment
 
 		private static long GetFileSize(string fileName)
 		{
-			var fileInfo = new FileInfo(fileName);
-
-			return fileInfo.Length;
+			return new FileInfo(fileName).Length;
 		}
 
 		public class Section : IDictionary<string, string>
 		{
 			public string Name {get; private set;}
 
-			private System.Collections.Generic.Dictionary<string, string> KeysValues
+			private Dictionary<string, string> KeysValues
 			{
 				get { return keysValues; }
 			}
 
-			readonly System.Collections.Generic.Dictionary<string, string> keysValues = new Dictionary<string, string>();
+			readonly Dictionary<string, string> keysValues = new Dictionary<string, string>();
 
 			public Section(string name)
 			{

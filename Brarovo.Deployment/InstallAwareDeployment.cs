@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.IO;
 
-using Microsoft.Win32;
 using System.ComponentModel;
 using Brarovo.Framework.Common.Office;
 

@@ -25,13 +25,13 @@ namespace Brarovo.Deployment
 		static InstallerHelper()
 		{
 			Manager = new DeploymentManager();
-			Manager.RegisterDeployment<IDeploymentProvider>(InstallAwareDeployment.Rms);
-			Manager.RegisterDeployment<IDeploymentProvider>(InstallAwareDeployment.Chain);
-			Manager.RegisterDeployment<IDeploymentProvider>(WixBundleDeployment.Rms);
-			Manager.RegisterDeployment<IDeploymentProvider>(WixBundleDeployment.Chain);
-			Manager.RegisterDeployment<IDeploymentProvider>(WixBundleDeployment.StandaloneRmsBackOffice);
-			Manager.RegisterDeployment<IDeploymentProvider>(WixBundleDeployment.StandaloneChainBackOffice);
-			Manager.RegisterDeployment<IDeploymentProvider>(WixBundleDeployment.StandaloneFront);
+			Manager.RegisterDeployment(InstallAwareDeployment.Rms);
+			Manager.RegisterDeployment(InstallAwareDeployment.Chain);
+			Manager.RegisterDeployment(WixBundleDeployment.Rms);
+			Manager.RegisterDeployment(WixBundleDeployment.Chain);
+			Manager.RegisterDeployment(WixBundleDeployment.StandaloneRmsBackOffice);
+			Manager.RegisterDeployment(WixBundleDeployment.StandaloneChainBackOffice);
+			Manager.RegisterDeployment(WixBundleDeployment.StandaloneFront);
 		}
 
 		public static bool IsServerInstalled
@@ -193,7 +193,7 @@ namespace Brarovo.Deployment
 
 		public static IProductComponent GetCommonComponent(CommonComponentId componentId)
 		{
-			return Manager.GetComponent((ProductComponentIdentity)componentId).FirstOrDefault();
+			return Manager.GetComponent(componentId).FirstOrDefault();
 		}
 
 		public static string GetProductName(BackVisualizationMode edition)

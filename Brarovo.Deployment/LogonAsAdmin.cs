@@ -125,15 +125,14 @@ namespace Brarovo.Deployment {
 			}
 		}
 
-		private static UserCredentialsDialog CreateCredentialsDialog(bool useOnScreenKEyboard, string productName) {
+		private static UserCredentialsDialog CreateCredentialsDialog(bool useOnScreenKeyboard, string productName) {
 			// The product name fills the first placeholder of the resource message shown in the
 			// credentials dialog.
-			var dialog = new UserCredentialsDialog {
+			return new UserCredentialsDialog {
 				Flags = CredUiFlags.ValidateUsername | CredUiFlags.AlwaysShowUi | CredUiFlags.No_Persist | CredUiFlags.GenericCredentials,
-				                                       UseOnScreenKeyboard = useOnScreenKEyboard,
-				                                       Message = string.Format(Resources.LogonAsAdminSpecifyTheUserWithAdministratorRights, productName)
+				UseOnScreenKeyboard = useOnScreenKeyboard,
+				Message = string.Format(Resources.LogonAsAdminSpecifyTheUserWithAdministratorRights, productName)
 			};
-			return dialog;
 		}
 
 

@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using System.Windows.Forms;
 using IO = System.IO;
 
-using Brarovo.Deployment.Properties;
 using Brarovo.Framework.Common.Office;
 using Microsoft.Win32;
 
@@ -19,7 +17,7 @@ namespace Brarovo.Deployment {
 		/// <summary>
 		/// Reference to BrarovoFront.Net v8 product.
 		/// </summary>
-		public static readonly IDeploymentProvider Rms = DefineInstance(ProductUpgradeCodeGuid.Rms, BackVisualizationMode.Rms, DeploymentRegistry.RmsSubkey)
+		public static readonly IDeploymentProvider Rms = DefineInstance(ProductUpgradeCodeGuid.Rms, BackVisualizationMode.RMS, DeploymentRegistry.RmsSubkey)
 			.WithComponent(WellknownComponent.RmsServer)
 			.WithComponent(WellknownComponent.RmsOffice)
 			.WithComponent(WellknownComponent.Front)
@@ -28,7 +26,7 @@ namespace Brarovo.Deployment {
 		/// <summary>
 		/// Reference to BrarovoChain product.
 		/// </summary>
-		public static readonly IDeploymentProvider Chain = DefineInstance(ProductUpgradeCodeGuid.Chain, BackVisualizationMode.Chain, "Chain")
+		public static readonly IDeploymentProvider Chain = DefineInstance(ProductUpgradeCodeGuid.Chain, BackVisualizationMode.Chain, DeploymentRegistry.ChainSubkey)
 			.WithComponent(WellknownComponent.ChainServer)
 			.WithComponent(WellknownComponent.ChainOffice)
 			.WithComponent(WellknownComponent.Front)
@@ -40,19 +38,19 @@ namespace Brarovo.Deployment {
 		/// <summary>
 		/// Демо-версия braratro RMS 7.1x - 7.2x back office.
 		/// </summary>
-		public static readonly IDeploymentProvider StandaloneRmsBackOffice = DefineInstance(ProductUpgradeCodeGuid.StandaloneRmsOffice, BackVisualizationMode.Rms, DeploymentRegistry.RmsSubkey)
+		public static readonly IDeploymentProvider StandaloneRmsBackOffice = DefineInstance(ProductUpgradeCodeGuid.StandaloneRmsOffice, BackVisualizationMode.RMS, DeploymentRegistry.RmsSubkey)
 			.WithComponent(WellknownComponent.RmsOffice);
 
 		/// <summary>
 		/// Демо-версия BrarovoChain Back-Office.
 		/// </summary>
-		public static readonly IDeploymentProvider StandaloneChainBackOffice = DefineInstance(ProductUpgradeCodeGuid.StandaloneChainOffice, BackVisualizationMode.Chain, "Chain")
+		public static readonly IDeploymentProvider StandaloneChainBackOffice = DefineInstance(ProductUpgradeCodeGuid.StandaloneChainOffice, BackVisualizationMode.Chain, DeploymentRegistry.ChainSubkey)
 			.WithComponent(WellknownComponent.ChainOffice);
 
 		/// <summary>
 		/// Демо-версия BrarovoFront v8.
 		/// </summary>
-		public static readonly IDeploymentProvider StandaloneFront = DefineInstance(ProductUpgradeCodeGuid.StandaloneFront, BackVisualizationMode.Rms, DeploymentRegistry.RmsSubkey)
+		public static readonly IDeploymentProvider StandaloneFront = DefineInstance(ProductUpgradeCodeGuid.StandaloneFront, BackVisualizationMode.RMS, DeploymentRegistry.RmsSubkey)
 			.WithComponent(WellknownComponent.Front)
 			.WithComponent(WellknownComponent.Agent);
 		#endregion
@@ -93,15 +91,15 @@ namespace Brarovo.Deployment {
 					// may hold uppercase, hence the case-insensitive comparison below.
 					string upgradeCodeSearch = bundleUpgradeCode.ToString("B");
 					foreach (var subkeyName in uninstallRoot.GetSubKeyNames()) {
-						using (var keyEnumerator = uninstallRoot.OpenSubKey(subkeyName)) {
+						using (var uninstallEntry = uninstallRoot.OpenSubKey(subkeyName)) {
 							// A subkey that is gone or cannot be opened after enumeration yields
 							// null and is skipped.
-							if (keyEnumerator == null) {
+							if (uninstallEntry == null) {
 								continue;
 							}
 							// BundleUpgradeCode is read as a multi-string; when it is missing or
 							// of another type the cast gives null and the entry is skipped.
-							var upgradeCodesArray = keyEnumerator.GetValue(DeploymentRegistry.UninstallBundleUpgradeCodeValue) as string[];
+							var upgradeCodesArray = uninstallEntry.GetValue(DeploymentRegistry.UninstallBundleUpgradeCodeValue) as string[];
 
 							if (upgradeCodesArray != null && upgradeCodesArray.Contains(upgradeCodeSearch, StringComparer.InvariantCultureIgnoreCase)) {
 								// The subkey name itself serves as the bundle code; the first
@@ -236,14 +234,14 @@ namespace Brarovo.Deployment {
 			#region Public methods and properties
 
 			/// <inheritDoc />
-			public ProductDeployment(string productCode, WixBundleDeployment context) : base(context) {
+			public ProductDeployment(string bundleCode, WixBundleDeployment context) : base(context) {
 				// An empty bundle code is rejected because it forms the registry path below.
-				if (string.IsNullOrEmpty(productCode))
-					throw new ArgumentException("productCode");
-				ProductCode = productCode;
+				if (string.IsNullOrEmpty(bundleCode))
+					throw new ArgumentException("bundleCode");
+				BundleCode = bundleCode;
 			}
 
-			string ProductCode {
+			string BundleCode {
 				get;
 				set;
 			}
@@ -255,7 +253,7 @@ namespace Brarovo.Deployment {
 					// Path.Combine joins with a backslash, giving the uninstall root plus the
 					// bundle code, read through the same 32-bit view as the search.
 					using (var bundle = localMachine.OpenSubKey(IO.Path.Combine(DeploymentRegistry.SoftwareUninstallRootKey,
-						ProductCode))) {
+						BundleCode))) {
 						// If the entry was removed after detection, every property reads as null.
 						if (bundle == null) {
 							return null;
@@ -292,8 +290,8 @@ namespace Brarovo.Deployment {
 				// Any non-empty related product code counts as installed; the component object is
 				// never constructed here.
 				return MsiApi.GetRelatedProducts(code).Any(guid => guid != Guid.Empty);
-				#endregion
 			}
+			#endregion
 		}
 		#endregion
 

@@ -134,7 +134,7 @@ namespace Brarovo.Tests
 
             Assert.Equal(new[] { rms.GetProduct() }, manager.GetProducts());
             Assert.Empty(manager.GetProducts(BackVisualizationMode.Chain));
-            Assert.Same(component, manager.GetComponent(BackVisualizationMode.Rms, RmsComponentId.Server));
+            Assert.Same(component, manager.GetComponent(BackVisualizationMode.RMS, RmsComponentId.Server));
             Assert.Null(manager.GetComponent(BackVisualizationMode.Chain, RmsComponentId.Server));
             Assert.Equal(new[] { component }, manager.GetComponent(RmsComponentId.Server));
             Assert.True(manager.IsComponentInstalled(BackVisualizationMode.RMS, RmsComponentId.Server));

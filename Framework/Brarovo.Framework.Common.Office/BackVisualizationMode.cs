@@ -6,7 +6,6 @@ namespace Brarovo.Framework.Common.Office
     public enum BackVisualizationMode
     {
         RMS,
-        Chain,
-        Rms = RMS
+        Chain
     }
 }
