@@ -5,7 +5,7 @@ using System.Linq;
 namespace Brarovo.Example
 {
     /// <summary>
-    /// Короткий пример: одна подкоманда на библиотеку.
+    /// Короткий пример: подкоманды для каждой библиотеки.
     /// </summary>
     internal static class Program
     {
@@ -21,8 +21,7 @@ namespace Brarovo.Example
 
         private static int Main(string[] args)
         {
-            Action<string[]> command;
-            if (args.Length == 0 || !Commands.TryGetValue(args[0], out command))
+            if (args.Length == 0 || !Commands.TryGetValue(args[0], out var command))
             {
                 Console.WriteLine("usage: Brarovo.Example.exe <" + string.Join("|", Commands.Keys) + "> [arguments]");
                 return 1;

@@ -29,7 +29,7 @@ using Container = Brarovo.Data.Container;
 namespace Brarovo.Tests
 {
     /// <summary>
-    /// Print templates core (005). The tests share the back-office server stand-in: one collection, run one by one.
+    /// Print templates core. The tests share the back-office server stand-in: one collection, run one by one.
     /// </summary>
     [Collection("Back-office server")]
     public class PrintTemplatesTests : IDisposable

@@ -1,6 +1,6 @@
 // Stand-in for the Stimulsoft report renderer (Stimulsoft.Report.StiReport), which is not served here.
 // It holds the report's name, its template and its data, and renders nothing: Show() opens a plain
-// WinForms window titled with the report's name that lists the report's data (a PropertyGrid over each) above its template.
+// WinForms window titled with the report's name that lists the report's data by name, with a PropertyGrid over the selected one, above its template.
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
