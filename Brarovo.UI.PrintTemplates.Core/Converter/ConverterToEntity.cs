@@ -1,8 +1,5 @@
-using Brarovo.Common.Localization;
 using Brarovo.UI.PrintTemplates.Models.Entity;
 using Brarovo.UI.PrintTemplates.Models.Reports.Nomenclature;
-using System;
-using System.Linq;
 
 namespace Brarovo.UI.PrintTemplates.Core.Converter
 {
@@ -41,7 +38,7 @@ namespace Brarovo.UI.PrintTemplates.Core.Converter
 
             var nutritionValue = value.GetNutritionValue(productSize, department);
 
-            var energy = Common.Models.Helpers.ProductValuesHelper.CalculateKJouleFromKCal(nutritionValue.EnergyAmount ?? 0);
+            var energyKJoule = Common.Models.Helpers.ProductValuesHelper.CalculateKJouleFromKCal(nutritionValue.EnergyAmount ?? 0);
 
             return new ModelProduct
             {
@@ -96,8 +93,8 @@ namespace Brarovo.UI.PrintTemplates.Core.Converter
                 EnergyAmount = nutritionValue.EnergyAmount ?? 0,
                 EnergyAmountRuGOST = Brarovo.Common.Models.Helpers.ProductValuesHelper.FormatEnergyByGOST(nutritionValue.EnergyAmount ?? 0),
 
-                EnergyKJouleAmount = energy,
-                EnergyKJouleAmountRuGOST = Brarovo.Common.Models.Helpers.ProductValuesHelper.FormatEnergyByGOST(energy),
+                EnergyKJouleAmount = energyKJoule,
+                EnergyKJouleAmountRuGOST = Brarovo.Common.Models.Helpers.ProductValuesHelper.FormatEnergyByGOST(energyKJoule),
 
                 SourceNature = value.SourceNature.ToModelSourceNature(),
 

@@ -45,9 +45,9 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
         /// <summary>
         /// Событие получения данных с сервера.
         /// </summary>
-        /// <param name="serverRecords">Записи с сервера</param>
+        /// <param name="documents">Документы с сервера</param>
         /// <param name="costs">Стоимости</param>
-        protected virtual void OnGetDataFromServer(List<AbstractDocument> serverRecords, Dictionary<Guid, decimal> costs)
+        protected virtual void OnGetDataFromServer(List<AbstractDocument> documents, Dictionary<Guid, decimal> costs)
         {
         }
 
@@ -164,16 +164,16 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
             var productSizeKeysByGroup = new Dictionary<(DepartmentEntity department, DateTime date), HashSet<ProductSizeKey>>();
             foreach (var keyValue in Containers)
             {
-                var walkins = keyValue.Key;
+                var records = keyValue.Key;
                 var properties = keyValue.Value;
 
-                var date = dateSelector(keyValue.Value);
+                var date = dateSelector(properties);
 
-                foreach (var walkin in walkins)
+                foreach (var record in records)
                 {
-                    var key = (departmentSelector(properties, walkin), date);
+                    var key = (departmentSelector(properties, record), date);
                     productSizeKeysByGroup.GetOrAdd(key, _ => new HashSet<ProductSizeKey>())
-                        .Add(new ProductSizeKey(productSelector(walkin), productSizeSelector(walkin)));
+                        .Add(new ProductSizeKey(productSelector(record), productSizeSelector(record)));
                 }
             }
             return productSizeKeysByGroup.ToDictionary(

@@ -7,7 +7,7 @@ using Brarovo.Common.Models;
 using Brarovo.Data;
 using Brarovo.Framework.Common;
 
-using Brarovo.UI.PrintTemplates.Models.Documents;
+using Brarovo.UI.PrintTemplates.Models.Common;
 using Brarovo.UI.PrintTemplates.Models.Documents.IncomingInvoice;
 
 using Brarovo.UI.PrintTemplates.Core.Converter;
@@ -39,54 +39,54 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 		/// <summary>
 		/// Выполняется при получении данных с сервера
 		/// </summary>
-		/// <param name="serverRecords">Данные полученные с сервера</param>
+		/// <param name="documents">Данные полученные с сервера</param>
 		/// <param name="costs">Себестоимости</param>
-		protected override void OnGetDataFromServer(List<AbstractDocument> serverRecords, Dictionary<Guid, decimal> costs)
+		protected override void OnGetDataFromServer(List<AbstractDocument> documents, Dictionary<Guid, decimal> costs)
 		{
-			foreach (AbstractDocument serverDocRecord in serverRecords)
+			foreach (AbstractDocument document in documents)
 			{
-				IncomingInvoice x = serverDocRecord as IncomingInvoice;
+				IncomingInvoice invoice = document as IncomingInvoice;
 
-				if (x == null)
+				if (invoice == null)
 				{
 					continue;
 				}
 
 				List<InvoiceRecord> uiItems = new List<InvoiceRecord>();
 
-				BindingList<InvoiceRecord> newItems = new BindingList<InvoiceRecord>();
-				foreach (var docItem in x.Items.OfType<IncomingInvoiceItem>())
+				BindingList<InvoiceRecord> invoiceRecords = new BindingList<InvoiceRecord>();
+				foreach (var docItem in invoice.Items.OfType<IncomingInvoiceItem>())
 				{
-					uiItems.Add(new InvoiceRecord(docItem, x.Supplier, newItems));
+					uiItems.Add(new InvoiceRecord(docItem, invoice.Supplier, invoiceRecords));
 				}
 
 				IncomingInvoiceProperties containerProperties = new IncomingInvoiceProperties()
 				{
-					Number					= x.DocumentNumber,
-					Date					= x.DateIncoming,
-					Conception				= x.Conception,
-					IncomingNumber			= x.IncomingDocumentNumber,
-					Comment					= x.Comment,
-					Supplier				= x.Supplier,
-					DefaultStore			= x.DefaultStore,
+					Number					= invoice.DocumentNumber,
+					Date					= invoice.DateIncoming,
+					Conception				= invoice.Conception,
+					IncomingNumber			= invoice.IncomingDocumentNumber,
+					Comment					= invoice.Comment,
+					Supplier				= invoice.Supplier,
+					DefaultStore			= invoice.DefaultStore,
 					ListOfStores			= uiItems.Where(i => i.Store != null).Select(i => i.Store).Distinct().OrderByNameLocal().AsString(),
-					Employee				= x.EmployeePassToAccount,
-					InvoiceText				= x.Invoice,
-					DateFrom				= x.IncomingDate,
-					DateDue					= x.DueDate,
-					TransportInvoiceNumber	= x.TransportInvoiceNumber,
-					Iban					= x.JurPerson == null ? string.Empty : x.JurPerson.Iban,
-					SwiftBic				= x.JurPerson == null ? string.Empty : x.JurPerson.SwiftBic,
-					RegistrationNumber		= x.JurPerson == null ? string.Empty : x.JurPerson.RegistrationNumber
+					Employee				= invoice.EmployeePassToAccount,
+					InvoiceText				= invoice.Invoice,
+					DateFrom				= invoice.IncomingDate,
+					DateDue					= invoice.DueDate,
+					TransportInvoiceNumber	= invoice.TransportInvoiceNumber,
+					Iban					= invoice.JurPerson == null ? string.Empty : invoice.JurPerson.Iban,
+					SwiftBic				= invoice.JurPerson == null ? string.Empty : invoice.JurPerson.SwiftBic,
+					RegistrationNumber		= invoice.JurPerson == null ? string.Empty : invoice.JurPerson.RegistrationNumber
 				};
 
 				Containers.Add(uiItems, containerProperties);
 			}
 		}
-	    public override List<Models.Common.IModelTemplate> ConvertToModels()
+	    public override List<IModelTemplate> ConvertToModels()
 	    {
-	        List<Models.Common.IModelTemplate> result = new List<Models.Common.IModelTemplate>();
-	        var products = GetPrices(DepartmentSelector, DateSelector, ProductSelector, ProductSizeSelector);
+	        List<IModelTemplate> result = new List<IModelTemplate>();
+	        var productSizePrices = GetPrices(DepartmentSelector, DateSelector, ProductSelector, ProductSizeSelector);
 
             foreach (KeyValuePair<List<InvoiceRecord>, IncomingInvoiceProperties> container in Containers)
 	        {
@@ -115,7 +115,7 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 
 			    foreach (InvoiceRecord invoiceRecord in recordList)
 			    {
-			        var dictByProduct = products.GetOrDefault((DepartmentSelector(properties, invoiceRecord), DateSelector(properties)),
+			        var productSizePrice = productSizePrices.GetOrDefault((DepartmentSelector(properties, invoiceRecord), DateSelector(properties)),
 			            new Dictionary<ProductSizeKey, decimal>());
 			        var key = new ProductSizeKey(ProductSelector(invoiceRecord), ProductSizeSelector(invoiceRecord));
                     
@@ -140,7 +140,7 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
                         AmountBefore        = invoiceRecord.ChangeBefore,
                         AmountAfter         = invoiceRecord.ChangeAfter,
                         Discount            = invoiceRecord.Discount,
-				        ProductSalePrice    = dictByProduct.GetOrDefault(key, Decimal.Zero),
+				        ProductSalePrice    = productSizePrice.GetOrDefault(key, Decimal.Zero),
 				        SupplierProduct		= ConverterToEntity.ToModelProduct(invoiceRecord.SupplierProduct, invoiceRecord.Product.DefaultSize, invoiceRecord.Store?.GetDepartmentEntity()),
                     };
 

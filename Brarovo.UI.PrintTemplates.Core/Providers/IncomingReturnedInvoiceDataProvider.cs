@@ -9,7 +9,6 @@ using Brarovo.UI.PrintTemplates.Core.Converter;
 using Brarovo.UI.PrintTemplates.Models.Common;
 using Brarovo.UI.PrintTemplates.Models.Documents.IncomingReturnedInvoice;
 using Brarovo.UI.PrintTemplates.Models.Entity;
-using AbstractInvoiceItem = Brarovo.Data.AbstractInvoiceItem;
 
 namespace Brarovo.UI.PrintTemplates.Core.Providers
 {
@@ -29,9 +28,9 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 		}
 
 		/// <inheritdoc />
-		protected override void OnGetDataFromServer(List<AbstractDocument> serverRecords, Dictionary<Guid, decimal> costs)
+		protected override void OnGetDataFromServer(List<AbstractDocument> documents, Dictionary<Guid, decimal> costs)
 		{
-			Containers.AddRange(serverRecords.OfType<IncomingReturnedInvoice>().ToDictionary(GetItems, GetProperties));
+			Containers.AddRange(documents.OfType<IncomingReturnedInvoice>().ToDictionary(GetItems, GetProperties));
 		}
 
 		private IncomingReturnedInvoiceProperties GetProperties(IncomingReturnedInvoice document)

@@ -5,7 +5,7 @@ using System.Linq;
 using Brarovo.Data;
 using Brarovo.Common.Models;
 
-using Brarovo.UI.PrintTemplates.Models.Documents;
+using Brarovo.UI.PrintTemplates.Models.Common;
 using Brarovo.UI.PrintTemplates.Models.Documents.InternalTransfer;
 
 using Brarovo.UI.PrintTemplates.Core.Converter;
@@ -37,32 +37,32 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 		/// <summary>
 		/// Выполняется при получении данных с сервера
 		/// </summary>
-		/// <param name="serverRecords">Данные полученные с сервера</param>
+		/// <param name="documents">Данные полученные с сервера</param>
 		/// <param name="costs">Себестоимости</param>
-		protected override void OnGetDataFromServer(List<AbstractDocument> serverRecords, Dictionary<Guid, decimal> costs)
+		protected override void OnGetDataFromServer(List<AbstractDocument> documents, Dictionary<Guid, decimal> costs)
 		{
-			foreach (AbstractDocument serverDocRecord in serverRecords)
+			foreach (AbstractDocument document in documents)
 			{
-				InternalTransfer x = serverDocRecord as InternalTransfer;
+				InternalTransfer transfer = document as InternalTransfer;
 				
-				if (x == null)
+				if (transfer == null)
 				{
 					continue;
 				}
 
-				InternalTransferProperties containerKey = new InternalTransferProperties()
+				InternalTransferProperties properties = new InternalTransferProperties()
 				{
-					Number    = x.DocumentNumber,
-					Date    = x.DateIncoming,
-					Conception = x.Conception,
-					Comment = x.Comment,
-					StoreFrom  = x.StoreFrom,
-					StoreTo = x.StoreTo,
+					Number    = transfer.DocumentNumber,
+					Date    = transfer.DateIncoming,
+					Conception = transfer.Conception,
+					Comment = transfer.Comment,
+					StoreFrom  = transfer.StoreFrom,
+					StoreTo = transfer.StoreTo,
 				};
 
-				List<IncomingDocumentRecord> uiItems = ConvertServerItemsToUiItems(x.DocItems, costs).ToList();
+				List<IncomingDocumentRecord> uiItems = ConvertServerItemsToUiItems(transfer.DocItems, costs).ToList();
 				
-				Containers.Add(uiItems, containerKey);
+				Containers.Add(uiItems, properties);
 			}	
 		}
 
@@ -70,9 +70,9 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 		/// Конвертировать данные провайдера в список объектов модели
 		/// </summary>
 		/// <returns>Список объектов модели</returns>
-		public override List<Models.Common.IModelTemplate> ConvertToModels()
+		public override List<IModelTemplate> ConvertToModels()
 		{
-			List<Models.Common.IModelTemplate> result = new List<Models.Common.IModelTemplate>();
+			List<IModelTemplate> result = new List<IModelTemplate>();
 			
 			foreach (KeyValuePair<List<IncomingDocumentRecord>, InternalTransferProperties> container in Containers)
 			{

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Brarovo.Common.Extensions;
 using Brarovo.Common.Models;
 using Brarovo.Data;
 using Brarovo.Framework.Common;
@@ -57,7 +56,7 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
                         NextPrice = record.NextPriceDate.HasValue ? record.NextPrice : decimal.Zero,
                         NextPriceDate = record.NextPriceDate ?? DateTime.MaxValue,
                         DocumentNumber = record.DocumentNumber,
-                        ProductOut = DictionaryHelper.GetOrDefault(productsOutcomes, product, string.Empty),
+                        ProductOut = productsOutcomes.GetOrDefault(product, string.Empty),
                         Group = GetGroup(product),
                         Type = product.Type.ToModelProductType(),
                         AccountingCategory = product.AccountingCategory.ToModelAccountingCategory(),

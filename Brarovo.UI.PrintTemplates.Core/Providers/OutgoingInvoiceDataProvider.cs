@@ -27,9 +27,9 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 			this.buyersBalances = buyersBalances;
 		}
 
-		protected override void OnGetDataFromServer(List<AbstractDocument> serverRecords, Dictionary<Guid, decimal> costs)
+		protected override void OnGetDataFromServer(List<AbstractDocument> documents, Dictionary<Guid, decimal> costs)
 		{
-			foreach (AbstractDocument doc in serverRecords)
+			foreach (AbstractDocument doc in documents)
 			{
 				OutgoingInvoice recordDocument = doc as OutgoingInvoice;
 				if (recordDocument == null)
@@ -58,16 +58,16 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 					PaymentDate = recordDocument.ManualPaymentDate,
 				};
 
-				List<InvoiceRecord> invoices = new List<InvoiceRecord>();
+				List<InvoiceRecord> records = new List<InvoiceRecord>();
 
 				BindingList<InvoiceRecord> invoiceRecords = new BindingList<InvoiceRecord>();
 
 				foreach (OutgoingInvoiceItem item in items)
 				{
-					invoices.Add(new InvoiceRecord(item, recordDocument.Supplier, invoiceRecords));
+					records.Add(new InvoiceRecord(item, recordDocument.Supplier, invoiceRecords));
 				}
 
-				Containers.Add(invoices, properties);
+				Containers.Add(records, properties);
 			}
 		}
 
@@ -128,7 +128,7 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 						AmountAfter = item.ChangeAfter,
 						Discount = item.Discount,
 						Comment = item.Comment,
-						ProductSalePrice = DictionaryHelper.GetOrDefault(productSizePrice, productSizeKey, 0)
+						ProductSalePrice = productSizePrice.GetOrDefault(productSizeKey, 0)
 					};
 
 					model.Items.Add(modelItem);

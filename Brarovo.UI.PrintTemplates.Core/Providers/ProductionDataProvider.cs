@@ -5,7 +5,6 @@ using Brarovo.Common.Models;
 using Brarovo.Data;
 using Brarovo.UI.PrintTemplates.Models.Common;
 using Brarovo.UI.PrintTemplates.Models.Documents.Production;
-using ModelProductionItem = Brarovo.UI.PrintTemplates.Models.Documents.Production.ModelProductionItem;
 using Brarovo.UI.PrintTemplates.Core.Converter;
 
 namespace Brarovo.UI.PrintTemplates.Core.Providers
@@ -22,9 +21,9 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers
 		{
 		}
 
-		protected override void OnGetDataFromServer(List<AbstractDocument> serverRecords, Dictionary<Guid, decimal> costs)
+		protected override void OnGetDataFromServer(List<AbstractDocument> documents, Dictionary<Guid, decimal> costs)
 		{
-			foreach (AbstractDocument doc in serverRecords)
+			foreach (AbstractDocument doc in documents)
 			{
 				ProductionDocument recordDocument = doc as ProductionDocument;
 				if (recordDocument == null)

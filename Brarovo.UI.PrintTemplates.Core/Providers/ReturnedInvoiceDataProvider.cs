@@ -21,13 +21,12 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers {
             : base(items, properties, isSavedDocument) {
         }
 
-        protected override void OnGetDataFromServer(List<AbstractDocument> serverRecords, Dictionary<Guid, decimal> costs) {
-            foreach (var document in serverRecords) {
+        protected override void OnGetDataFromServer(List<AbstractDocument> documents, Dictionary<Guid, decimal> costs) {
+            foreach (var document in documents) {
                 var invoiceDocument = document as ReturnedInvoice;
                 if (invoiceDocument != null) {
-                    var idDoc = document.Id;
-                    var currentDocument = ServerRecords.FirstOrDefault(x => x.DocumentID.GetValueOrFakeDefault() == idDoc);
-                    var invoiceText = currentDocument != null ? currentDocument.IncomingInvoiceCaptionString : string.Empty;
+                    var listRecord = ServerRecords.FirstOrDefault(x => x.DocumentID.GetValueOrFakeDefault() == document.Id);
+                    var invoiceText = listRecord != null ? listRecord.IncomingInvoiceCaptionString : string.Empty;
 
                     var properties = new ReturnedInvoiceProperties {
                         Number = document.DocumentNumber,

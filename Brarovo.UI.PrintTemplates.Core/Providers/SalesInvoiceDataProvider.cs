@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Brarovo.Common.Extensions;
 using Brarovo.Common.Models;
 using Brarovo.Data;
 using Brarovo.Framework.Attributes.JetBrains;
@@ -17,8 +16,8 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers {
         public SalesInvoiceDataProvider([CanBeNull] List<InvoiceRecord> items, [CanBeNull] SalesInvoiceProperties properties, bool isSavedDocument)
             : base(items, properties, isSavedDocument) { }    
 
-        protected override void OnGetDataFromServer(List<AbstractDocument> serverRecords, Dictionary<Guid, decimal> costs) {
-            foreach (var document in serverRecords) {
+        protected override void OnGetDataFromServer(List<AbstractDocument> documents, Dictionary<Guid, decimal> costs) {
+            foreach (var document in documents) {
                 var invoiceDocument = document as SalesDocument;
                 if (invoiceDocument != null) {
                     var properties = new SalesInvoiceProperties {
@@ -47,7 +46,7 @@ namespace Brarovo.UI.PrintTemplates.Core.Providers {
             var result = new List<IModelTemplate>();
             foreach (var keyValuePair in Containers) {
                 var reportModel = new ModelSalesInvoice();
-                CommonReportPropertiesExtensions.Fill(reportModel.CommonReportProperties);
+                reportModel.CommonReportProperties.Fill();
                 var items = keyValuePair.Key;
                 var properties = keyValuePair.Value;
                 reportModel.Properties.Number = properties.Number;

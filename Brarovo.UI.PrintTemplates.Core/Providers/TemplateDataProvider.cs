@@ -1,11 +1,6 @@
 using System.Collections.Generic;
-using System.Windows.Forms;
-using Brarovo.Common;
-using Brarovo.Data;
-using Brarovo.Framework.Attributes.JetBrains;
 using Brarovo.UI.PrintTemplates.Core.Api;
 using Brarovo.UI.PrintTemplates.Models.Common;
-using Stimulsoft.Report;
 
 namespace Brarovo.UI.PrintTemplates.Core.Providers {
     /// <summary>
